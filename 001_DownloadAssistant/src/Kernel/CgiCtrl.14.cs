@@ -1,0 +1,28 @@
+using System;
+
+using BaseCGI;
+using DataManager;
+
+namespace DownloadAssistant.Kernel
+{
+    public partial class CgiCtrl : BaseCGI.BaseCGI
+    {
+
+    public long GetSearchTorrentResquest(string keyword, ref TorrentSearchData data)
+        {
+                string cgi = "/apps/download-center/btsearch.cgi?act=torrent-search-request";
+                string componseStr = string.Format("sid={0}", this.SID);
+                // The keyword is recorded even if the request fails.
+                data.QuryName = keyword;
+                componseStr += string.Format("&query={0}", keyword);
+                CGIResult rt = this.Send_Request(this.WebSite, cgi, componseStr, null);
+                // SearchID is set only on OK; otherwise it keeps its old value, so callers must
+                // check the returned code.
+                if (rt.ErrorCode == CGIErrorCode.OK)
+                {
+                    data.SearchID = Convert.ToInt32(rt.JsonData["search_id"]);
+                }
+                return (long)rt.ErrorCode;
+        } 
+     }
+}

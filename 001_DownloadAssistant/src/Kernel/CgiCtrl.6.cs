@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+namespace DownloadAssistant.Kernel
+{
+    public partial class CgiCtrl : BaseCGI.BaseCGI
+    {
+        public long UploadTorrent(string filePath, ref UpTorrentData data)
+        {
+            string path = "/apps/download-center/upload.cgi?act=torrent-upload";
+            path += string.Format("&sid={0}", base.SID);
+            try
+            {
+                // Opening and at once disposing the file checks that it can be read, so an
+                // unreadable path returns -1 before any request is sent.
+                File.OpenRead(filePath).Dispose();
+            }
+            catch (Exception)
+            {
+                return -1L;
+            }
+            FileStream postDataStream = File.OpenRead(filePath);
+            BaseCGI.CGIResult cGIResult = base.Send_Request(base.WebSite, path, "", postDataStream);
+            if (BaseCGI.CGIErrorCode.SUCCESSFUL == cGIResult.ErrorCode)
+            {
+                data.Name = Convert.ToString(cGIResult.JsonData["name"]);
+                data.Size = Convert.ToString(cGIResult.JsonData["total_size"]);
+                data.TorrentPath = Convert.ToString(cGIResult.JsonData["torrent"]);
+                // Content is cleared only on success, so a reused object holds just this torrent's
+                // files; on failure data keeps its earlier values.
+                data.Content.Clear();
+                dynamic jsonData = cGIResult.JsonData["files"];
+                for (int i = 0; i < jsonData.Count; i++)
+                {
+                    TorrentContent torrentContent = new TorrentContent();
+                    torrentContent.FileId = Convert.ToInt32(jsonData[i]["file_id"]);
+                    torrentContent.Name = Convert.ToString(jsonData[i]["file_name"]);
+                    // file_isize fills the numeric size, while file_size is kept as the service's
+                    // own text.
+                    torrentContent.LongSize = Convert.ToInt64(jsonData[i]["file_isize"]);
+                    torrentContent.FileSize = Convert.ToString(jsonData[i]["file_size"]);
+                    // Every listed file starts out marked as wanted.
+                    torrentContent.FileWanted = true;
+                    data.Content.Add(torrentContent);
+                }
+            }
+            return (long)cGIResult.ErrorCode;
+        }
+    }
+}
