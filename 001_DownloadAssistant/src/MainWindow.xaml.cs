@@ -564,7 +564,7 @@ namespace DownloadAssistant
 
         // A device is kept and saved only when the wizard finished and a connection was made. A
         // cancelled wizard or a failed connection leaves the list unchanged.
-        if ((result == WizardResult.Finish) && nas.IsConnected)
+        if ((result == WizardResult.Finished) && nas.IsConnected)
         {
           NasList.Add(nas);
           nas.CommandAction = On_Command_Action;

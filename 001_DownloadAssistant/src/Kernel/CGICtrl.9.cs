@@ -5,7 +5,7 @@ using BaseCGI;
 
 namespace DownloadAssistant.Kernel
 {
-    public class CgiCtrl : BaseCGI.BaseCGI
+    public partial class CgiCtrl : BaseCGI.BaseCGI
     {
         /// <summary>
         /// Clears lsData before the reply is checked, so on any error code it comes back empty
@@ -25,7 +25,7 @@ namespace DownloadAssistant.Kernel
             // clear 
             lsData.Clear();
 
-            if (CGIErrorCode.eCGIError_OK == Rst.ErrorCode)
+            if (CGIErrorCode.SUCCESS == Rst.ErrorCode)
             {
                 dynamic result = Rst.JsonData["items"];
 

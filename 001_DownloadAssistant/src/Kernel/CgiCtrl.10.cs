@@ -2,7 +2,7 @@ using System;
 
 namespace DownloadAssistant.Kernel
 {
-    public class CgiCtrl : BaseCGI.BaseCGI
+    public partial class CgiCtrl : BaseCGI.BaseCGI
     {
         /// <summary>
         /// Add a new rss subcription.
@@ -32,7 +32,7 @@ namespace DownloadAssistant.Kernel
             // Any non-zero device error code is passed through unchanged; zero means success.
             if (result.ErrorCode != 0)
             {
-                errcode = result.ErrorCode;
+                errcode = (long)result.ErrorCode;
             }
             
             return errcode;
@@ -57,7 +57,7 @@ namespace DownloadAssistant.Kernel
             long errcode = 0;
             if (result.ErrorCode != 0)
             {
-                errcode = result.ErrorCode;
+                errcode = (long)result.ErrorCode;
             }
 
             return errcode;
@@ -79,7 +79,7 @@ namespace DownloadAssistant.Kernel
             long errcode = 0;
             if (result.ErrorCode != 0)
             {
-                errcode = result.ErrorCode;
+                errcode = (long)result.ErrorCode;
             }
 
             return errcode;

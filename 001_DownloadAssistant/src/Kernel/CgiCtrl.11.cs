@@ -22,7 +22,7 @@ namespace DownloadAssistant.Kernel
             string strParam = string.Format("sid={0}", SID);
             strParam += string.Format("&feed_id={0}", data.ID);
             BaseCGI.CGIResult cgiResult = Send_Request(this.WebSite, strPath, strParam);
-            if (CGIErrorCode.OK == cgiResult.ErrorCode)
+            if (CGIErrorCode.SUCCESS == cgiResult.ErrorCode)
             {
                 // The list is cleared only once the call succeeded, so a failed request keeps the
                 // previous items instead of showing an empty list.

@@ -1,5 +1,4 @@
 using DownloadAssistant.Kernel;
-using BT_GUI.Core;
 using System;
 using System.Dynamic;
 using BaseCGI;
@@ -8,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace DownloadAssistant.Kernel
 {
-    public class CgiCtrl : BaseCGI.BaseCGI
+    public partial class CgiCtrl : BaseCGI.BaseCGI
     {
         //刪除規則
         public Int64 RSSFilterDelete(int filterID)
@@ -147,7 +146,7 @@ namespace DownloadAssistant.Kernel
             var result = Send_Request(WebSite, strDest, strReqData);
             switch (result.ErrorCode)
             {
-                case BaseCGI.CGIErrorCode.NO_ERROR:
+                case BaseCGI.CGIErrorCode.SUCCESS:
                 {
                     lsItem.Clear();
 

@@ -1,7 +1,6 @@
 using System;
 
 using BaseCGI;
-using DataManager;
 
 namespace DownloadAssistant.Kernel
 {
@@ -18,7 +17,7 @@ namespace DownloadAssistant.Kernel
                 CGIResult rt = this.Send_Request(this.WebSite, cgi, componseStr, null);
                 // SearchID is set only on OK; otherwise it keeps its old value, so callers must
                 // check the returned code.
-                if (rt.ErrorCode == CGIErrorCode.OK)
+                if (rt.ErrorCode == CGIErrorCode.SUCCESS)
                 {
                     data.SearchID = Convert.ToInt32(rt.JsonData["search_id"]);
                 }

@@ -42,7 +42,7 @@ namespace DownloadAssistant.Kernel
             // send request
             CGIResult r = Send_Request(WebSite, cgi, args, (FileStream)null);
             // check return value
-            if (CGIErrorCode.CGI_NO_ERROR == r.ErrorCode)
+            if (CGIErrorCode.SUCCESS == r.ErrorCode)
             {
                 // The list is cleared only after a successful reply, so on any error the caller's
                 // previous results stay in place.

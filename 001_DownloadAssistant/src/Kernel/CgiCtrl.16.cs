@@ -17,7 +17,7 @@ namespace DownloadAssistant.Kernel
             BaseCGI.CGIResult result = this.Send_Request(WebSite, task_path, task_param, null);
             // The list is cleared only on success, so on any error the caller's list keeps its
             // previous contents.
-            if (BaseCGI.CGIErrorCode.CGI_SUCCESS == result.ErrorCode)
+            if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
             {
                 categoryList.Clear();
 

@@ -3,9 +3,6 @@ using System.Windows;
 using System.Threading;
 using System.Threading.Tasks;
 
-using WELNERO.Utility;
-using MsgBox = DownloadAssistant.UI.Dialog.Dlg_MsgBox1;
-using Perference = DownloadAssistant.UI.WinAssistant;
 
 namespace DownloadAssistant.Kernel
 {
@@ -64,7 +61,7 @@ namespace DownloadAssistant.Kernel
 
       var result = Send_Request(WebSite, sub_cgi, query_string, null);
 
-      if (CGIErrorCode.CGI_NoError == result.ErrorCode)
+      if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
       {
         data.EnableScheduler = Convert.ToBoolean(result.JsonData["enable_scheduler"]);
 

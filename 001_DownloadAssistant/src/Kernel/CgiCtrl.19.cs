@@ -2,12 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using BaseCGI;
-using MyCMN;
-using Download = ASTComAPI.ASTDownload.Model.Download;
 
 namespace DownloadAssistant.Kernel
 {
-    public class CgiCtrl : BaseCGI.BaseCGI
+    public partial class CgiCtrl : BaseCGI.BaseCGI
     {
         public long GetSearchSiteList(ref List<SearchSiteData> sites)
         {
@@ -19,7 +17,7 @@ namespace DownloadAssistant.Kernel
 #endif
             var result = Send_Request(WebSite, strCGIPath, strCmd, null);
 
-            if (result.ErrorCode == CGIErrorCode.CGI_Success_ErrorCode)
+            if (result.ErrorCode == CGIErrorCode.SUCCESS)
             {
 
                 dynamic items = result.JsonData["items"];

@@ -17,7 +17,7 @@ namespace DownloadAssistant.Kernel
             BaseCGI.CGIResult result = base.Send_Request(WebSite, Target_CGI, Cgi_Query);
 
             // On any error, data is left as it was and only the code is returned.
-            if (result.ErrorCode == BaseCGI.CGIErrorCode.NONE)
+            if (result.ErrorCode == BaseCGI.CGIErrorCode.SUCCESS)
             {
                 data.Active = Convert.ToInt32(result.JsonData["active"]);
                 data.All = Convert.ToInt32(result.JsonData["all"]);

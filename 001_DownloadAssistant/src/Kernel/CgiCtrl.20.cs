@@ -3,9 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using BaseCGI;
-using ASTCOMAPI;
 using NasScanManager;
-using DAWin32.Process;
 
 namespace DownloadAssistant.Kernel
 {

@@ -20,7 +20,7 @@ namespace DownloadAssistant.Kernel
             BaseCGI.CGIResult tmpResult = this.Send_Request(this.WebSite, tartget_file, cpostString, null);
 
             // The caller receives the device's result code unchanged.
-            return tmpResult.ErrorCode;
+            return (long)tmpResult.ErrorCode;
         }
 
         public Int64 StartTorrent(string torrentID)
@@ -33,7 +33,7 @@ namespace DownloadAssistant.Kernel
 
             BaseCGI.CGIResult tmpResult = this.Send_Request(this.WebSite, tartget_file, cpostString, null);
 
-            return tmpResult.ErrorCode;
+            return (long)tmpResult.ErrorCode;
         }
 
         public Int64 StopTorrent(string torrentID)
@@ -44,7 +44,7 @@ namespace DownloadAssistant.Kernel
 
             BaseCGI.CGIResult tmpResult = this.Send_Request(this.WebSite, tartget_file, cpostString, null);
 
-            return tmpResult.ErrorCode;
+            return (long)tmpResult.ErrorCode;
         }
 
         public Int64 QueueMove(string torrentID, string direction)
@@ -57,7 +57,7 @@ namespace DownloadAssistant.Kernel
 
             BaseCGI.CGIResult tmpResult = this.Send_Request(this.WebSite, tartget_file, cpostString, null);
 
-            return tmpResult.ErrorCode;
+            return (long)tmpResult.ErrorCode;
         }
     }
 }

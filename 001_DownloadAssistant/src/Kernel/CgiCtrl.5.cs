@@ -3,7 +3,7 @@ using System;
 
 namespace DownloadAssistant.Kernel
 {
-    public class CgiCtrl: BaseCGI.BaseCGI
+    public partial class CgiCtrl: BaseCGI.BaseCGI
     {
 
         /// <summary>

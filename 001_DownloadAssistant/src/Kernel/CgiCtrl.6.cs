@@ -20,7 +20,7 @@ namespace DownloadAssistant.Kernel
             }
             FileStream postDataStream = File.OpenRead(filePath);
             BaseCGI.CGIResult cGIResult = base.Send_Request(base.WebSite, path, "", postDataStream);
-            if (BaseCGI.CGIErrorCode.SUCCESSFUL == cGIResult.ErrorCode)
+            if (BaseCGI.CGIErrorCode.SUCCESS == cGIResult.ErrorCode)
             {
                 data.Name = Convert.ToString(cGIResult.JsonData["name"]);
                 data.Size = Convert.ToString(cGIResult.JsonData["total_size"]);

@@ -25,7 +25,7 @@ namespace DownloadAssistant.Kernel
 			str += string.Format("&show_dialog_enabled={0}", bShowDialog);
 			CGIResult cgiResult = Send_Request(WebSite, cgiName, str);
 
-			if (cgiResult.ErrorCode == CGIErrorCode.CGIErrorCode_OK)
+			if (cgiResult.ErrorCode == CGIErrorCode.SUCCESS)
 			{
 				//--- 要跳出一个對話刊，让使用者选择下载内容
 				if (bShowDialog)

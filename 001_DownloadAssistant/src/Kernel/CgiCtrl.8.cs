@@ -89,7 +89,7 @@ namespace DownloadAssistant.Kernel
 
             switch (result.ErrorCode)
             {
-                case CGIErrorCode.No_Error:
+                case CGIErrorCode.SUCCESS:
                     {
                         // The list is cleared only on success, so on any error the caller's list
                         // keeps its earlier contents.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Utility;
-using EvviVio.MVVM;
+using ASTUIExtendAPI.MVVM;
 using DownloadAssistant.Kernel;
 
 namespace DownloadAssistant.ViewModel
@@ -455,5 +455,14 @@ namespace DownloadAssistant.ViewModel
             }
         }
         #endregion
+    }
+
+    /// <summary>
+    /// Kind of an entry of the search and RSS list.
+    /// </summary>
+    public enum TRItemType
+    {
+        SEARCH,
+        RSS
     }
 }

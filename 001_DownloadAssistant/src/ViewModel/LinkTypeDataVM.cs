@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ASTUIExtendAPI.MVVM;
 using DownloadAssistant.Kernel;
 using Utility;
-using Utility.Logger;
 
 namespace DownloadAssistant.ViewModel
 {
@@ -115,5 +114,14 @@ namespace DownloadAssistant.ViewModel
             _autoTorrentEnable = false;
             _bShowDialog = true;
 		}
+    }
+
+    /// <summary>
+    /// Kind of the links given in the link dialog, stored in LinkTypeDataVM.LinkType.
+    /// </summary>
+    public enum LinkDataType
+    {
+        TORRENT,
+        URL
     }
 }

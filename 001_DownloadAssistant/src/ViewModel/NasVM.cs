@@ -150,7 +150,7 @@ namespace DownloadAssistant.ViewModel
                 OnPropertyChanged("TRSelectedItem");
                 if (_trSelectedItem != null && _trSelectedItem.ItemType == TRItemType.RSS)
                     GetRssItemList();
-                else if (_trSelectedItem != null && _trSelectedItem.ItemType == TRItemType.Search)
+                else if (_trSelectedItem != null && _trSelectedItem.ItemType == TRItemType.SEARCH)
                     GetSearchResultList();
             }
         }
@@ -1254,10 +1254,10 @@ namespace DownloadAssistant.ViewModel
         {
             switch (CmdKey)
             {
-                case TorrentListVM.CmdKey_Torrent_Remove:
+                case TorrenInfoVM.CmdKey_Torrent_Remove:
                     RemoveTorrent(TorrentInfo);
                     break;
-                case TorrentListVM.CmdKey_Torrent_Start:
+                case TorrenInfoVM.CmdKey_Torrent_Start:
                     // Start and stop go out for both kinds of task at once: torrent IDs to the
                     // torrent calls and the other IDs to the download calls. Either list may be
                     // empty.
@@ -1267,26 +1267,26 @@ namespace DownloadAssistant.ViewModel
                         _cgi.DownloadStart(GetCurSelDownloadIDs());
                     });
                     break;
-                case TorrentListVM.CmdKey_Torrent_Stop:
+                case TorrenInfoVM.CmdKey_Torrent_Stop:
                     Task.Factory.StartNew(() =>
                     {
                         _cgi.StopTorrent(GetCurSelTorrentIDs());
                         _cgi.DownloadStop(GetCurSelDownloadIDs());
                     });
                     break;
-                case TorrentListVM.CmdKey_Torrent_MoveUp:
+                case TorrenInfoVM.CmdKey_Torrent_MoveUp:
                     MoveTorrentPosition(TorrentInfo, "up");
                     break;
-                case TorrentListVM.CmdKey_Torrent_MoveDown:
+                case TorrenInfoVM.CmdKey_Torrent_MoveDown:
                     MoveTorrentPosition(TorrentInfo, "down");
                     break;
-                case TorrentListVM.CmdKey_Torrent_Edit:
+                case TorrenInfoVM.CmdKey_Torrent_Edit:
                     EditTorrent(TorrentInfo);
                     break;
-                case TorrentListVM.CmdKey_Torrent_Original_File_Download:
+                case TorrenInfoVM.CmdKey_Torrent_Original_File_Download:
                     _cgi.DownloadTorrentOriginalFile(TorrentInfo.GetInfo());
                     break;
-                case TorrentListVM.CmdKey_Torrent_Add_Tracker:
+                case TorrenInfoVM.CmdKey_Torrent_Add_Tracker:
                     TrackerAdd(TorrentInfo);
                     break;
             }
@@ -1306,16 +1306,16 @@ namespace DownloadAssistant.ViewModel
         {
             switch (cmdKey)
             {
-                case RSSFeedDataVM.CMD_Key_REMOVE:
+                case RSSFeedDataVM.Cmd_Key_Remove:
                 {
                     string str = string.Format(Utility.LanguageControl.Get_String("str_remove_rss"), vm.Name);
                     MessageDialogResult dlgRet = MessageDialog.Show(Application.Current.MainWindow, str, null);
-                    if (dlgRet != MessageDialogResult.OK) break;
+                    if (dlgRet != MessageDialogResult.Yes) break;
                     _cgi.RssFeedDelete(vm.ID);
                     
                     break;
                 }
-                case RSSFeedDataVM.CMD_Key_EDIT:
+                case RSSFeedDataVM.Cmd_Key_Edit:
                 {
                     Dlg_Rss_Add dlg = new Dlg_Rss_Add(new Dlg_Rss_Add_Data()
                     {
@@ -1345,12 +1345,12 @@ namespace DownloadAssistant.ViewModel
         {
             switch (cmdKey)
             {
-                case TorrentSearchDataVM.cmdKey_Remove:
+                case TorrentSearchDataVM.CmdKey_Remove:
                     // The confirm text reuses the RSS removal string with the search name.
                     // Searches are deleted by name, not by ID.
                     string str = string.Format(Utility.LanguageControl.Get_String("str_remove_rss"), vm.Name);
                     MessageDialogResult dlgRet = MessageDialog.Show(Application.Current.MainWindow, str, null);
-                    if (dlgRet != MessageDialogResult.OK) break;
+                    if (dlgRet != MessageDialogResult.Yes) break;
                     _cgi.TorrentSearchDelete(vm.Name);
                     break;
             }

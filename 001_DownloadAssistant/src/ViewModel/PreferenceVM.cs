@@ -477,7 +477,7 @@ namespace DownloadAssistant.ViewModel
             MessageDialogResult result = MessageDialog.Show(Application.Current.MainWindow,
                     MessageDialogButton.YESNO,
                     String.Format(LanguageControl.Get_String("str_remove_rss"),name));
-            if (result == MessageDialogResult.YES)
+            if (result == MessageDialogResult.Yes)
             {
                 // This result is overwritten by the reload below, so a failed delete is not
                 // reported separately.

@@ -724,7 +724,7 @@ namespace DownloadAssistant.ViewModel
 		{
 			foreach (var elm in _info.TorrentContent)
 			{
-				Debug.Write(elm.FilePath + "\n");
+				Debug.Write(elm.Name + "\n");
 			}
 		}
 
@@ -732,7 +732,7 @@ namespace DownloadAssistant.ViewModel
 		{
 			foreach (var elm in ContentList)
 			{
-				Debug.Write(elm.FilePath + "\n");
+				Debug.Write(elm.Name + "\n");
 			}
 		}
 		#endregion

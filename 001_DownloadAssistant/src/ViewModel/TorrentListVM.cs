@@ -390,7 +390,7 @@ namespace DownloadAssistant.ViewModel
 			{
 				foreach( var content in info.TorrentContent )
 				{
-					Debug.Write(content.FilePath + "\n");
+					Debug.Write(content.Name + "\n");
 				}
 			}
 		}
@@ -400,7 +400,7 @@ namespace DownloadAssistant.ViewModel
 			{
 				foreach (var content in info.ContentList)
 				{
-					Debug.Write(content.FilePath + "\n");
+					Debug.Write(content.Name + "\n");
 				}
 			}
 		}

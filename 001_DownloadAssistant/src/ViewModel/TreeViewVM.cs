@@ -262,4 +262,12 @@ namespace DownloadAssistant.ViewModel
         }
 
     }
+
+    /// <summary>
+    /// Kind of a node of the folder tree.
+    /// </summary>
+    public enum PathType
+    {
+        Folder
+    }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ASTUIExtendAPI.MVVM.Interfaces;
 using ASTUIExtendAPI.Controls;
 using DownloadAssistant.ViewModel;
 using DownloadAssistant.Kernel;

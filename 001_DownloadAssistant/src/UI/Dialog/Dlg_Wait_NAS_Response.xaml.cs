@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ASTComAPI.UI.Dialog;
 
 namespace DownloadAssistant.UI.Dialog
 {

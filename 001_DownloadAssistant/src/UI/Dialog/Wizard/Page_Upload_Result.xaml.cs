@@ -4,13 +4,10 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.IO;
 using Utility;
-using DownloadAssistant.Define;
 using DownloadAssistant.UI;
 using DownloadAssistant.ViewModel;
 using DownloadAssistant.Kernel;
-using Utility.Logger;
 using ASTUIWidget.Wizards;
-using ASTUIWidget.MassageBox;
 using System.Threading.Tasks;
 using System.Threading;
 

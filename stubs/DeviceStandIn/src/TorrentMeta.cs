@@ -1,0 +1,192 @@
+// Stand-in for the storage device's web API (not rebuilt: a plain stand-in): what the device reads
+// from a .torrent file or a magnet link, with a small bencode reader.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace DeviceStandIn
+{
+    /// <summary>
+    /// Name, files, trackers and info-hash of a torrent; Data holds the .torrent file itself
+    /// (null for a magnet link).
+    /// </summary>
+    public class TorrentMeta
+    {
+        #region Attributes
+
+        public string Name { get; private set; }
+
+        public string InfoHash { get; private set; }
+
+        public byte[] Data { get; private set; }
+
+        public List<KeyValuePair<string, long>> Files { get; private set; } = new List<KeyValuePair<string, long>>();
+
+        public List<string> Trackers { get; private set; } = new List<string>();
+
+        public long TotalSize
+        {
+            get { return Files.Sum(x => x.Value); }
+        }
+
+        #endregion Attributes
+
+        #region Methods
+
+        /// <summary>
+        /// Reads a .torrent file; null when it is not bencoded or has no info dictionary.
+        /// </summary>
+        public static TorrentMeta Parse(byte[] data)
+        {
+            try
+            {
+                var reader = new BencodeReader(data);
+                var root = (Dictionary<string, object>)reader.Next();
+                var info = (Dictionary<string, object>)root["info"];
+                var meta = new TorrentMeta { Data = data, Name = Text(info["name"]) };
+
+                object files;
+                if (info.TryGetValue("files", out files))
+                {
+                    foreach (Dictionary<string, object> file in (List<object>)files)
+                    {
+                        var path = ((List<object>)file["path"]).Select(Text);
+                        meta.Files.Add(new KeyValuePair<string, long>(meta.Name + "/" + string.Join("/", path), (long)file["length"]));
+                    }
+                }
+                else
+                {
+                    meta.Files.Add(new KeyValuePair<string, long>(meta.Name, (long)info["length"]));
+                }
+
+                object list;
+                if (root.TryGetValue("announce-list", out list))
+                {
+                    foreach (List<object> tier in (List<object>)list)
+                    {
+                        meta.Trackers.AddRange(tier.Select(Text));
+                    }
+                }
+                else if (root.TryGetValue("announce", out list))
+                {
+                    meta.Trackers.Add(Text(list));
+                }
+                meta.Trackers = meta.Trackers.Distinct().ToList();
+
+                byte[] infoBytes = new byte[reader.InfoEnd - reader.InfoStart];
+                Array.Copy(data, reader.InfoStart, infoBytes, 0, infoBytes.Length);
+                meta.InfoHash = Convert.ToHexString(SHA1.HashData(infoBytes)).ToLowerInvariant();
+                return meta;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads a magnet link (xt=urn:btih:HASH, dn, tr); null when it carries no hash.
+        /// </summary>
+        public static TorrentMeta FromMagnet(string link)
+        {
+            if (!link.StartsWith("magnet:?", StringComparison.OrdinalIgnoreCase)) return null;
+
+            var meta = new TorrentMeta();
+            foreach (string pair in link.Substring("magnet:?".Length).Split('&'))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq < 0) continue;
+                string key = pair.Substring(0, eq);
+                string value = WebUtility.UrlDecode(pair.Substring(eq + 1));
+                if (key == "xt" && value.StartsWith("urn:btih:", StringComparison.OrdinalIgnoreCase))
+                    meta.InfoHash = value.Substring("urn:btih:".Length).ToLowerInvariant();
+                else if (key == "dn")
+                    meta.Name = value;
+                else if (key == "tr")
+                    meta.Trackers.Add(value);
+            }
+            if (string.IsNullOrEmpty(meta.InfoHash)) return null;
+            if (string.IsNullOrEmpty(meta.Name)) meta.Name = meta.InfoHash;
+            return meta;
+        }
+
+        private static string Text(object value)
+        {
+            return Encoding.UTF8.GetString((byte[])value);
+        }
+
+        #endregion Methods
+
+        #region BencodeReader
+
+        /// <summary>
+        /// Bencode values: long (i..e), byte[] (len:bytes), List&lt;object&gt; (l..e),
+        /// Dictionary&lt;string, object&gt; (d..e). Remembers where the top-level "info" value lies.
+        /// </summary>
+        private class BencodeReader
+        {
+            public BencodeReader(byte[] data)
+            {
+                _data = data;
+            }
+
+            public int InfoStart { get; private set; }
+
+            public int InfoEnd { get; private set; }
+
+            public object Next()
+            {
+                byte c = _data[_pos];
+                if (c == 'i')
+                {
+                    int end = Array.IndexOf(_data, (byte)'e', _pos);
+                    long value = long.Parse(Encoding.ASCII.GetString(_data, _pos + 1, end - _pos - 1));
+                    _pos = end + 1;
+                    return value;
+                }
+                if (c == 'l')
+                {
+                    _pos++;
+                    var list = new List<object>();
+                    while (_data[_pos] != 'e') list.Add(Next());
+                    _pos++;
+                    return list;
+                }
+                if (c == 'd')
+                {
+                    _pos++;
+                    var dict = new Dictionary<string, object>();
+                    while (_data[_pos] != 'e')
+                    {
+                        string key = Text(Next());
+                        int start = _pos;
+                        dict[key] = Next();
+                        // The outer "info" is read last, so it wins over any nested one.
+                        if (key == "info")
+                        {
+                            InfoStart = start;
+                            InfoEnd = _pos;
+                        }
+                    }
+                    _pos++;
+                    return dict;
+                }
+                int colon = Array.IndexOf(_data, (byte)':', _pos);
+                int length = int.Parse(Encoding.ASCII.GetString(_data, _pos, colon - _pos));
+                byte[] bytes = new byte[length];
+                Array.Copy(_data, colon + 1, bytes, 0, length);
+                _pos = colon + 1 + length;
+                return bytes;
+            }
+
+            private readonly byte[] _data;
+
+            private int _pos;
+        }
+
+        #endregion BencodeReader
+    }
+}
