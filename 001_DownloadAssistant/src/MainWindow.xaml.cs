@@ -8,6 +8,7 @@ using System.Reflection;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 using Microsoft.Win32;
@@ -67,6 +68,8 @@ namespace DownloadAssistant
         // Each device's action is set before it is added, so its commands work as soon as it shows
         // in the list.
         nas.CommandAction  = On_Command_Action;
+        // The task list reads and clears the grid's selection when a refresh reorders its tasks.
+        nas.TorrentList.CurSelTorrentInfoList = DG_Torrents.SelectedItems;
         NasList.Add(nas);
       }
 
@@ -281,7 +284,10 @@ namespace DownloadAssistant
     #region 上方功能列事件
     private void On_TXTBOX_SearchName_TextChanged(object sender, TextChangedEventArgs e)
     {
-
+      // Shows only the tasks whose name holds the typed text, in any case. An empty text shows
+      // every task.
+      string name = TXTBOX_SearchName.Text;
+      DG_Torrents.Items.Filter = (item) => ((item as TorrenInfoVM).Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
     }
 
     private void On_TXTBOX_SearchTorrent_KeyDown(object sender, KeyEventArgs e)
@@ -300,6 +306,14 @@ namespace DownloadAssistant
     //當 Combobox 切換時發生事件
     private void On_NasList_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+      // The status list of the device now shown starts on its first entry, All, one of the
+      // entries LS_TorState lists.
+      NasVM shownNas = CB_NasList.SelectedItem as NasVM;
+      if (shownNas != null)
+      {
+        shownNas.TorrentList.CurSelStatus = shownNas.TorrentList.StatusCollection.ElementAt(0);
+      }
+
       // The constructor sets SelectedIndex before the window has loaded, which fires this handler
       // early. Those early changes are ignored, and the first login happens in On_Window_Loaded
       // instead.
@@ -448,6 +462,14 @@ namespace DownloadAssistant
         }
       }
     }
+
+    /// <summary>
+    /// DG_RssAll lists the RSS feeds of TRItems, which also holds the searches.
+    /// </summary>
+    private void On_RssFeeds_Filter(object sender, FilterEventArgs e)
+    {
+      e.Accepted = (e.Item is RSSFeedDataVM);
+    }
     #endregion
 
     #region Tracker 功能表
@@ -568,6 +590,7 @@ namespace DownloadAssistant
         {
           NasList.Add(nas);
           nas.CommandAction = On_Command_Action;
+          nas.TorrentList.CurSelTorrentInfoList = DG_Torrents.SelectedItems;
           CB_NasList.SelectedItem = nas;
           RegMethod.SaveNasList(NasList);
 

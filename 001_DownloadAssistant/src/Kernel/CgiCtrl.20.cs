@@ -239,7 +239,7 @@ namespace DownloadAssistant.Kernel
 
             // Name and TorrentFile are inserted without escaping, so an "&" or "#" in either
             // changes the query the device receives.
-            var process = new System.Diagnostics.ProcessStartInfo(FullUrl);
+            var process = new System.Diagnostics.ProcessStartInfo(FullUrl) { UseShellExecute = true };
             System.Diagnostics.Process.Start(process);
             return 0;
         }

@@ -132,9 +132,9 @@ namespace DownloadAssistant.Kernel
         {
             string cgi = "/portal/apis/fileExplorer/fileExplorer.cgi?act=createdir";
             string postData = string.Format("sid={0}", this.SID); // Session ID.
-            // Path and folder name go into the post body as given, so the caller supplies them in
-            // the form the device expects.
-            postData += string.Format("&dest_path={0}", path);
+            // The path goes through HomeDirText2Path like GetTreeList's node, since callers pass
+            // the folder as shown; the folder name goes as given.
+            postData += string.Format("&dest_path={0}", this.HomeDirText2Path(path));
             postData += string.Format("&dest_folder={0}", folderName);
 
             CGIResult result = this.Send_Request(this.WebSite, cgi, postData, null);

@@ -140,27 +140,18 @@ namespace DeviceStandIn
             public object Next()
             {
                 byte c = _data[_pos];
-                if (c == 'i')
-                {
-                    int end = Array.IndexOf(_data, (byte)'e', _pos);
-                    long value = long.Parse(Encoding.ASCII.GetString(_data, _pos + 1, end - _pos - 1));
-                    _pos = end + 1;
-                    return value;
-                }
-                if (c == 'l')
+                if (c == 'l' || c == 'd')
                 {
                     _pos++;
                     var list = new List<object>();
-                    while (_data[_pos] != 'e') list.Add(Next());
-                    _pos++;
-                    return list;
-                }
-                if (c == 'd')
-                {
-                    _pos++;
                     var dict = new Dictionary<string, object>();
                     while (_data[_pos] != 'e')
                     {
+                        if (c == 'l')
+                        {
+                            list.Add(Next());
+                            continue;
+                        }
                         string key = Text(Next());
                         int start = _pos;
                         dict[key] = Next();
@@ -172,14 +163,12 @@ namespace DeviceStandIn
                         }
                     }
                     _pos++;
-                    return dict;
+                    return c == 'l' ? list : dict;
                 }
-                int colon = Array.IndexOf(_data, (byte)':', _pos);
-                int length = int.Parse(Encoding.ASCII.GetString(_data, _pos, colon - _pos));
-                byte[] bytes = new byte[length];
-                Array.Copy(_data, colon + 1, bytes, 0, length);
-                _pos = colon + 1 + length;
-                return bytes;
+                int end = Array.IndexOf(_data, c == 'i' ? (byte)'e' : (byte)':', _pos);
+                long number = long.Parse(Encoding.ASCII.GetString(_data, _pos + (c == 'i' ? 1 : 0), end - _pos - (c == 'i' ? 1 : 0)));
+                _pos = end + 1 + (c == 'i' ? 0 : (int)number);
+                return c == 'i' ? (object)number : _data.AsSpan(end + 1, (int)number).ToArray();
             }
 
             private readonly byte[] _data;

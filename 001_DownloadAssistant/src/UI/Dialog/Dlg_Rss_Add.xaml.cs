@@ -37,6 +37,9 @@ namespace DownloadAssistant.UI.Dialog
                 // must keep the same order as when it was saved.
                 CB_Interval.SelectedIndex = data.Interval;
             }
+            // TextChanged is not raised for boxes that start empty, so OK is set here for the
+            // starting text.
+            On_TXTBox_TextChanged(null, null);
         }
 
         #region On_Button_xxxx_Click method's overwrite

@@ -11,7 +11,7 @@ namespace DownloadAssistant.UI.Dialog.PreferencesPage
     public partial class Page_Bandwidth : UserControl
     {
         /// <summary>
-        /// Bandwidth page; holds only the rate check boxes defined in its markup.
+        /// Bandwidth page; its markup binds to the PreferenceVM it inherits as DataContext.
         /// </summary>
         public Page_Bandwidth()
         {

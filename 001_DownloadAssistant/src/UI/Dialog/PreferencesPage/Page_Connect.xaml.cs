@@ -11,7 +11,7 @@ namespace DownloadAssistant.UI.Dialog.PreferencesPage
     public partial class Page_Connect : UserControl
     {
         /// <summary>
-        /// Connection page; its markup is an empty grid, so there is nothing to set up.
+        /// Connection page; its markup binds to the PreferenceVM it inherits as DataContext.
         /// </summary>
         public Page_Connect()
         {

@@ -11,7 +11,7 @@ namespace DownloadAssistant.UI.Dialog.PreferencesPage
     public partial class Page_General : UserControl
     {
         /// <summary>
-        /// General page; the watch folder box is enabled through a binding to CB_WatchDir.
+        /// General page; binds to the inherited PreferenceVM, and the watch folder box is enabled through CB_WatchDir.
         /// </summary>
         public Page_General()
         {
