@@ -268,7 +268,7 @@ namespace DownloadAssistant.Kernel
             string cgiurl = "/apps/download-center/btdlm.cgi?act=tracker-add";
 
             string playload = string.Format("sid={0}", SID);
-            cgiurl += string.Format("&id={0}&tracker={1}", torrentID, trackerURLs);
+            cgiurl += string.Format("&id={0}&tracker={1}", torrentID, Uri.EscapeDataString(trackerURLs));
 
             CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
             System.Int64 ret = 0;
@@ -285,11 +285,11 @@ namespace DownloadAssistant.Kernel
         string HomeDirText2Path(string text)
         {
             string path = text;
-            if (text.IndexOf("/home", StringComparison.OrdinalIgnoreCase) == 0)
+            if (text.Equals("/home", StringComparison.OrdinalIgnoreCase) || text.StartsWith("/home/", StringComparison.OrdinalIgnoreCase))
             {
                 // Inserts the user name after the "/home" prefix, so "/home/Movies" for user "ann"
                 // becomes "/home/ann/Movies". The prefix match ignores case, so "/HOME/x" matches
-                // and keeps its own casing; "/homework" also matches and becomes "/home/annwork".
+                // and keeps its own casing; "/homework" is another folder and stays as it is.
                 path = text.Insert("/home".Length, @"/" + UserName);
             }
             return path;
@@ -299,11 +299,11 @@ namespace DownloadAssistant.Kernel
         {
             string text = path;
             string sa = "/home/" + UserName;
-            if (path.IndexOf(sa, StringComparison.OrdinalIgnoreCase) == 0)
+            if (path.Equals(sa, StringComparison.OrdinalIgnoreCase) || path.StartsWith(sa + "/", StringComparison.OrdinalIgnoreCase))
             {
                 // Removes the user name and one slash, so "/home/ann/Movies" becomes
-                // "/home/Movies", the reverse of HomeDirText2Path. The match also succeeds for
-                // "/home/annie", which becomes "/homeie".
+                // "/home/Movies", the reverse of HomeDirText2Path; "/home/annie" is another
+                // user's folder and stays as it is.
                 text = path.Remove("/home".Length, UserName.Length + 1);
             }
             return text;

@@ -21,8 +21,8 @@ namespace DownloadAssistant.Kernel
             var result = Send_Request(WebSite, website, param);
             if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
             {
-                // The check runs on the escaped string, so a "magnet" prefix still matches.
-                if(url.IndexOf("magnet") < 0)
+                // The check runs on the escaped string, where the "magnet:" scheme reads "magnet%3A".
+                if(!url.StartsWith("magnet%3A", StringComparison.OrdinalIgnoreCase))
                 {
                     data.Name = Convert.ToString(result.JsonData["name"]);
                     data.Size = Convert.ToString(result.JsonData["total_size"]);

@@ -316,12 +316,12 @@ namespace DownloadAssistant.ViewModel
                 }
                 else
                 {
-                    // New feeds are appended at the end; later Move calls and the trim below bring
-                    // the list into order.
+                    // New feeds are inserted at the slot of their position in dataList; the trim
+                    // below drops the feeds that are gone.
                     RSSFeedDataVM _feedVm = new RSSFeedDataVM(dataList.ElementAt(i));
                     _feedVm.OnRssItemCommandExecute += On_RssItem_Command_Execute;
                     _feedVm.CommandAction += On_RssFeedCommandExecute;
-                    this.Add(_feedVm);
+                    this.Insert(i + index, _feedVm);
                 }
             }
 

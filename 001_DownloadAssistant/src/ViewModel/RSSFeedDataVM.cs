@@ -130,10 +130,9 @@ namespace DownloadAssistant.ViewModel
                 else
                 {
                     RSSItemVM newItem = new RSSItemVM(data.ItemList.ElementAt(i));
-                    // New items are appended, not inserted at i. This lines up only because any
-                    // stale entries left at i and beyond are pushed past the end; if data repeats
-                    // an ID, later matches can disturb earlier positions.
-                    ItemList.Add(newItem);
+                    // New items are inserted at i, so the stale entries left at i and beyond are
+                    // pushed back toward the end.
+                    ItemList.Insert(i, newItem);
                     newItem.CommandAction += On_RssItem_Command_Execute;
                 }
             }

@@ -183,7 +183,7 @@ namespace DownloadAssistant.ViewModel
                 else
                 {
                     var newResult = new TorrentSearchResultVM(result.ElementAt(i));
-                    SearchResult.Add(newResult);
+                    SearchResult.Insert(i, newResult);
                 }
             }
 
