@@ -22,7 +22,7 @@ namespace DownloadAssistant.Tests
 
         protected DeviceTest()
         {
-            Root = Path.Combine(Path.GetTempPath(), "h7-dev-" + Guid.NewGuid().ToString("N"));
+            Root = Path.Combine(Path.GetTempPath(), "da-device-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Root, "Public"));
             Device = new Device(0, ACCOUNT, PASSWORD, "standin", Root);
             Device.Start();
