@@ -47,6 +47,9 @@ namespace DownloadAssistant
 
     public MainWindow()
     {
+      // The grid's column headers look up the string table once, while InitializeComponent runs.
+      LangCtrl = new LanguageControl(true, "Software\\DALTANIA\\Download Assistant");
+      LangCtrl.LoadLanguage(LangCtrl.currentLanguage.name);
       InitializeComponent();
 
       // The title is the entry assembly's name, the same name passed to the updater.
@@ -57,8 +60,6 @@ namespace DownloadAssistant
 
       Main_Layout.DataContext = this;     
 
-      LangCtrl = new LanguageControl(true, "Software\\DALTANIA\\Download Assistant");
-      LangCtrl.LoadLanguage(LangCtrl.currentLanguage.name);
       SYSMENU_Liveupdate.StringTitle = LanguageControl.Get_String("str_sysmenu_update");
       SYSMENU_About.StringTitle = LanguageControl.Get_String("str_sysmenu_about");
 
@@ -255,6 +256,29 @@ namespace DownloadAssistant
       {
         nas.AddTorrent(item.TorrentPath, null, true);
       }
+    }
+    /// <summary>
+    /// Lists the selected search's categories under the button. Picking one reloads the results of
+    /// that category; the first entry, "all categories", reloads them all.
+    /// </summary>
+    private void On_MainBtn_Search_Categories_Click(object sender, RoutedEventArgs e)
+    {
+      NasVM nas = CB_NasList.SelectedItem as NasVM;
+      TorrentSearchDataVM search = nas.TRSelectedItem as TorrentSearchDataVM;
+      if (search == null) return;
+
+      ContextMenu menu = new ContextMenu()
+      {
+        ItemsSource = search.Category,
+        PlacementTarget = MainBtn_Search_Categories,
+        Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom,
+      };
+      menu.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler((s, args) =>
+      {
+        search.CurSelCategory = (args.OriginalSource as MenuItem).Header as string;
+        nas.GetSearchResultList();
+      }));
+      menu.IsOpen = true;
     }
     //搜尋結果: 右鍵選單 "下載" 按鈕  
     private void On_Menu_SearchResult_Download_Clicked(object sender, RoutedEventArgs e)

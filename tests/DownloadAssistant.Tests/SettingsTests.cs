@@ -67,6 +67,23 @@ namespace DownloadAssistant.Tests
             Assert.Equal(2, read.ArrynSche.Sum(x => x.Sum()));
         }
 
+        /// <summary>
+        /// The Scheduler tab's speed-limit switches: what OK sends is what the tab opens with next.
+        /// </summary>
+        [Fact]
+        public void Schedule_SpeedLimitSwitchesRoundTrip()
+        {
+            var data = new SchedulerData();
+            Cgi.GetScheduler(ref data);
+            var vm = new SchedulerDataVM(data) { EnableMaxDownloadSpeed = true, EnableMaxUploadSpeed = true };
+            Assert.Equal(0, Cgi.SetScheduler(vm.GetData()));
+
+            var read = new SchedulerData();
+            Cgi.GetScheduler(ref read);
+            Assert.True(read.EnableMaxDownloadSpeed);
+            Assert.True(read.EnableMaxUploadSpeed);
+        }
+
         [Fact]
         public void SearchSites_ListAndEnable()
         {

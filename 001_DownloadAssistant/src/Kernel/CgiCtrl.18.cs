@@ -69,6 +69,10 @@ namespace DownloadAssistant.Kernel
 
         data.MaxUploadSpeed = Convert.ToInt32(result.JsonData["max_upload_speed"]);
 
+        data.EnableMaxDownloadSpeed = Convert.ToBoolean(result.JsonData["enable_max_download_speed"]);
+
+        data.EnableMaxUploadSpeed = Convert.ToBoolean(result.JsonData["enable_max_upload_speed"]);
+
         // Seven weekday entries of 24 hourly values each are appended, so calling with a non-empty
         // ArrynSche adds onto it.
         for(int i=0; i<7; i++)

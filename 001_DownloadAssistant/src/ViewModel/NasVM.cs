@@ -892,7 +892,7 @@ namespace DownloadAssistant.ViewModel
                     if (sel == null) return;
 
                     List<TorrentSearchResult> searchResult = new List<TorrentSearchResult>();
-                    if (_cgi.GetSearchTorrentResponse(sel.Name, "", "", sel.OrderBy, sel.SortBy, ref searchResult) == 0)
+                    if (_cgi.GetSearchTorrentResponse(sel.Name, "", sel.CurSelCategory, sel.OrderBy, sel.SortBy, ref searchResult) == 0)
                     {
                         Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
@@ -1284,7 +1284,11 @@ namespace DownloadAssistant.ViewModel
                     EditTorrent(TorrentInfo);
                     break;
                 case TorrenInfoVM.CmdKey_Torrent_Original_File_Download:
-                    _cgi.DownloadTorrentOriginalFile(TorrentInfo.GetInfo());
+                    // The row menu acts on the row clicked, whose TorrentFile is filled only by a
+                    // refresh while it was selected, so the task's info is fetched first.
+                    TorrenInfo info = TorrentInfo.GetInfo();
+                    _cgi.GetTorrentInfo(TorrentInfo.ID, ref info);
+                    _cgi.DownloadTorrentOriginalFile(info);
                     break;
                 case TorrenInfoVM.CmdKey_Torrent_Add_Tracker:
                     TrackerAdd(TorrentInfo);

@@ -174,7 +174,7 @@ namespace DownloadAssistant.ViewModel
                         if (Uri.TryCreate(Link, UriKind.Absolute, out linkUri)
                             && (linkUri.Scheme == Uri.UriSchemeHttp || linkUri.Scheme == Uri.UriSchemeHttps))
                         {
-                            System.Diagnostics.Process.Start(linkUri.AbsoluteUri);
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(linkUri.AbsoluteUri) { UseShellExecute = true });
                         }
                     }, null));
             }

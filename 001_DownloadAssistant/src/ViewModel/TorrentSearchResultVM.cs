@@ -198,7 +198,7 @@ namespace DownloadAssistant.ViewModel
                     // is silently ignored.
                     if (TryGetLinkUri(Link, out uri))
                     {
-                        System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
                     }
                 }));
             }
