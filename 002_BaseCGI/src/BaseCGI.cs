@@ -37,19 +37,23 @@ namespace BaseCGI
         public CGIResult Send_Request(string strPath, string strAct, string strParam, FileStream uploadFile = null)
         {
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
-            // ignore certificate errors
+            // accept only certificates without errors
 
             ServicePointManager.Expect100Continue = false;
             // This disable an amazing usless feature
 
             string strRet = null;
 
-            if (null != _cancelTokenSource)
+            CancellationToken cancelToken;
+            lock (_cancelLock)
             {
-                _cancelTokenSource.Dispose();
+                if (null != _cancelTokenSource)
+                {
+                    _cancelTokenSource.Dispose();
+                }
+                _cancelTokenSource = new CancellationTokenSource();
+                cancelToken = _cancelTokenSource.Token;
             }
-            _cancelTokenSource = new CancellationTokenSource();
-            CancellationToken cancelToken = _cancelTokenSource.Token;
 
             using (var httpClient = new HttpClient())
             {
@@ -107,7 +111,7 @@ namespace BaseCGI
                 }
                 catch (Exception e)
                 {
-                    if (_cancelTokenSource.IsCancellationRequested)
+                    if (cancelToken.IsCancellationRequested)
                     {
                         return new CGIResult();
                     }
@@ -139,7 +143,7 @@ namespace BaseCGI
         public long Login(string strSite, string strUser, string strPwd)
         {
             const string strCmd = "/portal/apis/login.cgi?act=login";
-            var strParam = string.Format("account={0}&password={1}", strUser, Uri.EscapeDataString(strPwd));
+            var strParam = string.Format("account={0}&password={1}", Uri.EscapeDataString(strUser), Uri.EscapeDataString(strPwd));
 
             var ret = Send_Request(strSite, strCmd, strParam);
             if (CGIErrorCode.SUCCESS == ret.ErrorCode)
@@ -166,6 +170,7 @@ namespace BaseCGI
             if (null == SID) return -1;
 
             var ret = Send_Request(WebSite, strCmd, strParam);
+            SID = null;
 
             return (long)ret.ErrorCode;
         }
@@ -191,17 +196,19 @@ namespace BaseCGI
 
         public void StopRequest()
         {
-            if (null != _cancelTokenSource)
+            lock (_cancelLock)
             {
-                _cancelTokenSource.Cancel();
+                if (null != _cancelTokenSource)
+                {
+                    _cancelTokenSource.Cancel();
+                }
             }
         }
 
         private bool CheckValidationResult(object sender, X509Certificate certificate, X509Chain chain,
     SslPolicyErrors sslPolicyErrors)
         {
-            return true;
-            // Always accept
+            return SslPolicyErrors.None == sslPolicyErrors;
         }
 
         private void Err_DBPrint(string methodName, string path, CGIResult errRet)
@@ -236,6 +243,8 @@ namespace BaseCGI
         #region Fields
 
         private CancellationTokenSource _cancelTokenSource = null;
+
+        private readonly object _cancelLock = new object();
 
         public BaseCGI.DelegateErrMethod ErrHandler;
 

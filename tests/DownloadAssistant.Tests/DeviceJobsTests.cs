@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using BaseCGI;
 using DeviceStandIn;
@@ -26,6 +27,9 @@ namespace DownloadAssistant.Tests
             Assert.Equal(expected, cgi.Login(Device.Url, ACCOUNT, password));
             Assert.Equal(expected == 0, cgi.IsLogin);
             Assert.Equal(expected == 0 ? "standin" : null, cgi.ServerName);
+#pragma warning disable SYSLIB0014
+            Assert.False(ServicePointManager.ServerCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
+#pragma warning restore SYSLIB0014
         }
 
         [Theory]
@@ -258,6 +262,7 @@ namespace DownloadAssistant.Tests
             Assert.False(cgi.IsLogin);
 
             Assert.Equal(0, Cgi.Logout());
+            Assert.False(Cgi.IsLogin);
             var data = new TorrentListData();
             Assert.Equal(Device.ERR_SESSION, Cgi.GetTorrentList(ref data, "", "position", "asc"));
         }
