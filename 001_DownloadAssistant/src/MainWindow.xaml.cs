@@ -122,8 +122,8 @@ namespace DownloadAssistant
             RegMethod.ClearShareBuffer();
 
             // The device that receives items opened from the file manager is the one stored by
-            // address. If no address is stored, the item is reported as an error and dropped,
-            // since the buffer is already cleared.
+            // address. If no address is stored, or it matches no device in the list, the item is
+            // reported as an error and dropped, since the buffer is already cleared.
             string ip = RegMethod.GetDBClick_NAS();
             // Runs on the UI thread because the poll loop runs on a pool thread, and the window,
             // dialogs and the device list belong to the UI thread. Invoke blocks the loop until
@@ -140,7 +140,12 @@ namespace DownloadAssistant
                   return;
                 }
 
-                NasVM nas = NasList.First(x => x.Address == ip);
+                NasVM nas = NasList.FirstOrDefault(x => x.Address == ip);
+                if (null == nas)
+                {
+                  MessageDialog.Show(GetWindow(this), MessageDialogButton.OK, LanguageControl.Get_String("str_error_double_click"));
+                  return;
+                }
                 if (!nas.IsConnected)
                 {
                   nas.Login(true);
@@ -192,6 +197,7 @@ namespace DownloadAssistant
     private void On_MainBtn_Torrent_Add_Click(object sender, RoutedEventArgs e)
     {
       NasVM nasConn = CB_NasList.SelectedItem as NasVM;
+      if (nasConn == null) return;
       nasConn.AddDownloadTask();
     }
 
@@ -224,6 +230,7 @@ namespace DownloadAssistant
     private void On_BTN_RssAdd_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
 
       ChangeShowPanel(ShowPanelType.RssFeed);
       nas.AddRssFeed();
@@ -231,11 +238,13 @@ namespace DownloadAssistant
     private void On_BTN_Rss_Refresh_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
       nas.GetRssItemList();
     }
     private void On_BTN_RssFeed_Download_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
 
       foreach (RSSItemVM item in DG_RssFeeds.SelectedItems)
       {
@@ -245,12 +254,14 @@ namespace DownloadAssistant
     private void On_BTN_Rss_Manager_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
       nas.OpenRssManager();
     }
 
     private void On_Btn_Search_Download_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
 
       foreach(TorrentSearchResultVM item in DG_SearchResult.SelectedItems)
       {
@@ -264,6 +275,7 @@ namespace DownloadAssistant
     private void On_MainBtn_Search_Categories_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
       TorrentSearchDataVM search = nas.TRSelectedItem as TorrentSearchDataVM;
       if (search == null) return;
 
@@ -288,6 +300,7 @@ namespace DownloadAssistant
     private void On_MainBtn_Prefer_Click(object sender, RoutedEventArgs e)
     {
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
       nas.OpenPreferences();
     }
     private void On_Btn_Setting_Click(object sender, RoutedEventArgs e)
@@ -321,6 +334,7 @@ namespace DownloadAssistant
         ChangeShowPanel(ShowPanelType.Search);
 
         NasVM nas = CB_NasList.SelectedItem as NasVM;
+        if (nas == null) return;
         nas.AddTorrentSearch(TXTBOX_SearchTorrent.Text);
       }
     }
@@ -441,6 +455,7 @@ namespace DownloadAssistant
       }
 
       NasVM nas = CB_NasList.SelectedItem as NasVM;
+      if (nas == null) return;
       nas.AddTorrents(fileList);
     }
 

@@ -35,6 +35,7 @@ namespace DownloadAssistant.Tests
         [InlineData("1 minute, 30 seconds", 90)]
         [InlineData("2 day, 1 hours", 2 * 86400 + 3600)]
         [InlineData("5 minutes", 300)]
+        [InlineData("1 hour, 2 days, 1 second", 3600 + 2 * 86400 + 1)]
         [InlineData("3 weeks", 0)]
         [InlineData("x minutes", 0)]
         [InlineData("- -", 0)]

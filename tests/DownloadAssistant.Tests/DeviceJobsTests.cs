@@ -45,6 +45,7 @@ namespace DownloadAssistant.Tests
             Assert.Equal(0, Cgi.AskAppDCExist(ref exist, ref version));
             Assert.Equal(enabled, exist);
             Assert.Equal("1.1.0.r1000", version);
+            Assert.False(new NasVM { CurDCVersion = version, Minimum_Version = "1.1.0.r999" }.IsObsolete);
             Assert.Equal(accessible ? 0 : Device.ERR_ACCESS, Cgi.CheckAppAccessible(ref canAccess));
             Assert.Equal(accessible, canAccess);
         }

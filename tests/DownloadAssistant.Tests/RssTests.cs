@@ -67,7 +67,7 @@ namespace DownloadAssistant.Tests
             RSSFilterData filter = Filters().Single();
             Assert.Equal("f1 /home", filter.Name + " " + filter.Dir);
 
-            var vm = new RSSFilterDataVM(filter) { FeedID = feedId, Include = "ep,hd", TimeLimit = TimeLimitOptions.T_PAST_DAY_ONE };
+            var vm = new RSSFilterDataVM(filter) { FeedID = feedId, Include = "ep,hd", TimePeriod = null, TimeLimit = TimeLimitOptions.T_PAST_DAY_ONE };
             vm.EnableTVQuality.Add(TVQuality.Q_720P);
             vm.DisEnableTVQuality.Remove(TVQuality.Q_720P);
             Assert.Equal(0, Cgi.RSSFilterEdit(vm.GetData()));

@@ -110,11 +110,11 @@ namespace DownloadAssistant.Tests
             Assert.Equal(0, Cgi.AddSearchSite(dlm));
             Assert.True(Sites().Single(x => x.Name == "mysite").Custom);
 
-            Assert.Equal(0, Cgi.TestSearchSiteAccount("mysite", "bob", "pw"));
-            Assert.Equal(0, Cgi.SetSearchSiteAccount("mysite", "bob", "pw"));
+            Assert.Equal(0, Cgi.TestSearchSiteAccount("mysite", "bob&co", "pw"));
+            Assert.Equal(0, Cgi.SetSearchSiteAccount("mysite", "bob&co", "pw"));
             var data = new SearchSiteData { Name = "mysite" };
             Assert.Equal(0, Cgi.GetSearchSiteAccount(ref data));
-            Assert.Equal("bob", data.Account);
+            Assert.Equal("bob&co", data.Account);
 
             Assert.Equal(0, Cgi.DeleteSearchSite("mysite"));
             Assert.DoesNotContain("mysite", Sites().Select(x => x.Name));

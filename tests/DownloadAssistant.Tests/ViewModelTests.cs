@@ -87,6 +87,16 @@ namespace DownloadAssistant.Tests
             Assert.Equal("R2,R3", Ids(items));
         }
 
+        [Fact]
+        public void RssFilters_FilterAddedWhileAnotherRemoved()
+        {
+            var vm = new RSSFilterListVM(Filters(1, 2));
+
+            vm.UpdateList(Filters(2, 3));
+
+            Assert.Equal("2,3", string.Join(",", vm.FilterCollection.Select(x => x.ID)));
+        }
+
         [Theory]
         [InlineData("1,2,3", "3,1")]
         [InlineData("1,2", "1,2,3")]
@@ -107,6 +117,7 @@ namespace DownloadAssistant.Tests
         [InlineData("a,b,c", "c,a")]
         [InlineData("a,b", "a,b,c")]
         [InlineData("a,b", "c,a,b")]
+        [InlineData("a,b", "b,a,b")]
         public void SearchResults_FollowTheList(string before, string after)
         {
             var vm = new TorrentSearchDataVM(new TorrentSearchData { SearchResult = Results(before) });
@@ -152,6 +163,11 @@ namespace DownloadAssistant.Tests
         private static List<RSSFeedData> Feeds(params int[] ids)
         {
             return ids.Select(x => new RSSFeedData { ID = x, Name = "R" + x }).ToList();
+        }
+
+        private static List<RSSFilterData> Filters(params int[] ids)
+        {
+            return ids.Select(x => new RSSFilterData { ID = x }).ToList();
         }
 
         private static List<TorrentSearchData> Searches(params int[] ids)

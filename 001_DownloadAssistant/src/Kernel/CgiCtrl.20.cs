@@ -90,8 +90,8 @@ namespace DownloadAssistant.Kernel
 
             string playload = string.Format("sid={0}", SID);
             playload += string.Format("&name={0}", name);
-            playload += string.Format("&account={0}", account);
-            playload += string.Format("&passwd={0}", password);
+            playload += string.Format("&account={0}", Uri.EscapeDataString(account));
+            playload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
 
             CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
             System.Int64 ret = 0;
@@ -111,8 +111,8 @@ namespace DownloadAssistant.Kernel
 
             string playload = string.Format("sid={0}", SID);
             playload += string.Format("&name={0}", name);
-            playload += string.Format("&account={0}", account);
-            playload += string.Format("&passwd={0}", password);
+            playload += string.Format("&account={0}", Uri.EscapeDataString(account));
+            playload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
 
             CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
             System.Int64 ret = 0;
@@ -148,7 +148,7 @@ namespace DownloadAssistant.Kernel
             cgiurl += string.Format("&enable_share_ratio={0}", data.EnableShareRatio.ToString().ToLower());
             cgiurl += string.Format("&enable_watch={0}", data.EnableWatchDir.ToString().ToLower());
             cgiurl += string.Format("&http_ftp_speed_limit={0}", data.HttpFtpSpeedLimit);
-            cgiurl += string.Format("&ignore_other_user={0}", data.IgnoreOtherUser);
+            cgiurl += string.Format("&ignore_other_user={0}", data.IgnoreOtherUser.ToString().ToLower());
             cgiurl += string.Format("&max_conn={0}", data.MaxConn);
             cgiurl += string.Format("&max_conn_per_peer={0}", data.MaxConnPerPeer);
             cgiurl += string.Format("&max_dl_number={0}", data.MaxDLNumber);

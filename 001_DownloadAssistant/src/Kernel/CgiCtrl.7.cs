@@ -18,8 +18,8 @@ namespace DownloadAssistant.Kernel
 			str += string.Format("&save_to={0}", HomeDirText2Path(saveDir));
 
 			str += string.Format("&auth_enabled={0}", bAuth.ToString().ToLower());
-			str += string.Format("&auth_account={0}", account);
-			str += string.Format("&auth_password={0}", password);
+			str += string.Format("&auth_account={0}", Uri.EscapeDataString(account ?? String.Empty));
+			str += string.Format("&auth_password={0}", Uri.EscapeDataString(password ?? String.Empty));
 			str += string.Format("&auto_torrent_enabled={0}", autoTorrent.ToString().ToLower());
 			// This flag is sent as "True" or "False", unlike the lowercased flags above.
 			str += string.Format("&show_dialog_enabled={0}", bShowDialog);

@@ -107,7 +107,10 @@ namespace DownloadAssistant.Kernel
                                                , "minute"
                                                 , "minutes"
                                                 , "hours"
-                                                , "day"};
+                                                , "day"
+                                                , "second"
+                                                , "hour"
+                                                , "days"};
             string[] str = ETA.Split(',');
             double value = 0;
             for (int i = 0; i < str.Length; i++)
@@ -129,9 +132,11 @@ namespace DownloadAssistant.Kernel
                 switch (index)
                 {
                     case 4:
+                    case 7:
                         byte_per_sec = byte_per_sec + value * 86400;
                         break;
                     case 3:
+                    case 6:
                         byte_per_sec = byte_per_sec + value * 3600;
                         break;
                     // "minute" and "minutes" sit at separate indexes, so both map to 60 seconds;
@@ -143,6 +148,7 @@ namespace DownloadAssistant.Kernel
                         byte_per_sec = byte_per_sec + value * 60;
                         break;
                     case 0:
+                    case 5:
                         byte_per_sec = byte_per_sec + value * 1;
                         break;
                     default:

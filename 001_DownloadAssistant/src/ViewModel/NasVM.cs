@@ -7,6 +7,7 @@ using NasScanManager;
 using ASTUIExtendAPI.MVVM;
 using ASTUIExtendAPI.MVVM.ViewModels;
 
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -210,15 +211,15 @@ namespace DownloadAssistant.ViewModel
         }
 
         /// <summary>
-        /// Uses the same ordinal string comparison as Login, so version strings with parts of
-        /// different length may order unexpectedly. Unknown (null) versions are never obsolete.
+        /// Uses the same part-by-part numeric comparison as Login, so "1.0.10.r1" is newer than
+        /// "1.0.3.r917". Unknown (null) versions are never obsolete.
         /// </summary>
         public bool IsObsolete
         {
             get 
             {
                 if (CurDCVersion == null) return false;
-                return CurDCVersion.CompareTo(Minimum_Version) < 0;
+                return ToVersion(CurDCVersion) < ToVersion(Minimum_Version);
             }
         }
 
@@ -369,9 +370,9 @@ namespace DownloadAssistant.ViewModel
                         string minVersion = needVersion == null ? Minimum_Version : needVersion;
                         Minimum_Version = minVersion;
 
-                        // Plain ordinal string comparison, not numeric. "1.0.10.r1" sorts before
-                        // "1.0.3.r917" because '1' < '3' at the fifth character.
-                        if (CurDCVersion.CompareTo(Minimum_Version) < 0)
+                        // Compared part by part as numbers, so "1.0.10.r1" is newer than
+                        // "1.0.3.r917".
+                        if (ToVersion(CurDCVersion) < ToVersion(Minimum_Version))
                         {
                             // An obsolete service fails the login either way; the message is only
                             // shown during the wizard.
@@ -929,9 +930,9 @@ namespace DownloadAssistant.ViewModel
         }
 
         /// <summary>
-        /// Sends the search, then polls the result index with no delay or limit until this search
-        /// ID is marked finished, and selects it. The poll ends only when the server reports the
-        /// search finished.
+        /// Sends the search, then polls the result index once a second until this search ID is
+        /// marked finished, and selects it. The poll ends when the server reports the search
+        /// finished or the user cancels the wait dialog.
         /// </summary>
         public void AddTorrentSearch(string keyword)
         {
@@ -956,7 +957,7 @@ namespace DownloadAssistant.ViewModel
                         {
                             _cgi.GetSearchTorrentResponseIndex(ref lsData);
                             data = lsData.Where(d=>d.SearchID == searchData.SearchID).FirstOrDefault();
-                        } while (data == null || !(data.Finished));
+                        } while ((data == null || !(data.Finished)) && !token.WaitHandle.WaitOne(1000));
                         
                         Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
@@ -1071,10 +1072,7 @@ namespace DownloadAssistant.ViewModel
                     x =>
                     {
                         SpinWait.SpinUntil(() => { return (!_isUpdatingList); });
-                        Application.Current.Dispatcher.Invoke((Action)(() =>
-                        {
-                            On_Timer_Get_List(null, null);
-                        }));
+                        On_Timer_Get_List(null, null);
                     }, token).ContinueWith(
                     x =>
                     {
@@ -1106,6 +1104,16 @@ namespace DownloadAssistant.ViewModel
         {
             if (CommandAction != null)
                 CommandAction(cmdKey, this);
+        }
+
+        /// <summary>
+        /// Drops the letters, such as the "r" of "1.0.3.r917", so the parts compare as numbers; a
+        /// text that is still no version gives 0.0.
+        /// </summary>
+        private static Version ToVersion(string text)
+        {
+            Version version;
+            return Version.TryParse(Regex.Replace(text ?? "", "[^0-9.]", ""), out version) ? version : new Version();
         }
 
         private void InitailCGI()

@@ -1164,9 +1164,9 @@ namespace DownloadAssistant.ViewModel
             }
             set
             {
-                _timePeriod = value;
-                // Null clears the limit: a null option stores 0, which ToString shows as the
-                // no-limit label.
+                _timePeriod = value ?? new TimePeriodOption();
+                // Null clears the limit: a null option becomes one of 0, which ToString shows as
+                // the no-limit label.
                 _data.TimeLimit = (_timePeriod == null) ? 0 : _timePeriod.Value;
                 OnPropertyChanged("TimeLimit");
                 OnPropertyChanged("TimePeriod");
@@ -1261,10 +1261,10 @@ namespace DownloadAssistant.ViewModel
                 }
                 else
                 {
-                    // New IDs are appended at the end; later iterations and the trim loop below
-                    // put the collection in list order.
+                    // New IDs are inserted at i; the trim loop below drops the old filters pushed
+                    // past the end.
                     RSSFilterDataVM filterData = new RSSFilterDataVM(list.ElementAt(i));
-                    FilterCollection.Add(filterData);
+                    FilterCollection.Insert(i, filterData);
                 }
             }
 

@@ -165,10 +165,10 @@ namespace DownloadAssistant.ViewModel
         {
             for (int i = 0; i < result.Count; i++)
             {
-                // Matching uses the first row with the same Link; if two results share a Link, the
-                // second one matches that same row again and moves it.
+                // Matching uses the first row at i or later with the same Link, so when two results
+                // share a Link the second one gets its own row and the placed one stays.
                 var oldResult =
-                    SearchResult.FirstOrDefault(x => x.Link == result[i].Link);
+                    SearchResult.Skip(i).FirstOrDefault(x => x.Link == result[i].Link);
                 if (oldResult != null)
                 {
                     var index = SearchResult.IndexOf(oldResult);

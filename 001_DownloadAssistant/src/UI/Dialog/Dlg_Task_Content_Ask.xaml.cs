@@ -122,6 +122,7 @@ namespace DownloadAssistant.UI.Dialog
                 {
                     sub.FileWanted = sel;
                 }
+                this.On_Content_Click(null, null);
 
                 e.Handled = true;
             }
