@@ -423,11 +423,11 @@ namespace DownloadAssistant.ViewModel
 
                         // The field is set before the first refresh so On_Timer_Get_List sees the
                         // box as connected. The property is set afterwards to raise the change
-                        // notice.
+                        // notice; a refresh that lost the connection has already cleared it.
                         _isConnected = true;
                         On_Timer_Get_List(null, null);
-                        IsConnected = true;
-                        return true;
+                        IsConnected = _isConnected;
+                        return _isConnected;
                     }, token);
 
             loginTask.ContinueWith(
@@ -690,7 +690,9 @@ namespace DownloadAssistant.ViewModel
                 }
 
                 string defDir = _cgi.GetDefaultDir();
-                foreach (UpTorrentData tdata in data)
+                // After a cancel the background call may still be filling data, so no torrent is
+                // asked about then.
+                foreach (UpTorrentData tdata in downloadAddTask.IsCompleted ? data : new List<UpTorrentData>())
                 {
                     UpTorrentDataVM upTorrentDataVM = new UpTorrentDataVM(tdata, IsAdmin);
                     upTorrentDataVM.DefaultDir = defDir;
@@ -1141,7 +1143,7 @@ namespace DownloadAssistant.ViewModel
         /// </summary>
         private void On_Timer_Get_List(object sender, ElapsedEventArgs e)
         {
-            Mutex Updating_List = new Mutex(false, "UpdateList");
+            using Mutex Updating_List = new Mutex(false, "UpdateList");
             Updating_List.WaitOne();
             // Logout, TrackerRemove and TrackerAdd spin on this flag until a refresh pass has
             // ended.
@@ -1468,7 +1470,7 @@ namespace DownloadAssistant.ViewModel
         private void ShowCannotConnectMessage()
         {
             IsConnected = false;
-            _timerGetList.Stop();
+            if (_timerGetList != null) _timerGetList.Stop();
 
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {

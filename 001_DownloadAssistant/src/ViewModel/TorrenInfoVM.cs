@@ -85,6 +85,7 @@ namespace DownloadAssistant.ViewModel
 			{
 				_info.ETA = value;
 				OnPropertyChanged("ETA");
+				OnPropertyChanged("ETAValue");
 			}
 		}
 
@@ -211,6 +212,7 @@ namespace DownloadAssistant.ViewModel
 			{
 				_info.Status = value;
 				OnPropertyChanged("Status");
+				OnPropertyChanged("ErrorCode");
 			}
 		}
 
@@ -398,13 +400,11 @@ namespace DownloadAssistant.ViewModel
 				{
 					return "";
 				}
-                // Only the whole-hour part of the current local UTC offset is applied, so a zone
-                // with a 30-minute offset is shown shifted by those minutes; the offset is taken
-                // for now, not for the completion date.
-                TimeSpan utc = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);                
-                // Complete_Time counts seconds from 1970-01-01; for example 86400 with an offset
-                // of +9 hours gives 1970-01-02 09:00:00.
-                var c = new DateTime(1970, 1, 1, 0, 0, 0).AddHours( utc.Hours ).AddSeconds(_info.Complete_Time);                
+                // The local zone's whole offset on the completion date is applied, minutes and
+                // daylight saving included.
+                // Complete_Time counts seconds from 1970-01-01 UTC; for example 86400 with an
+                // offset of +9 hours gives 1970-01-02 09:00:00.
+                var c = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_info.Complete_Time).ToLocalTime();                
 				return c.ToString();
 			}
 		}

@@ -309,8 +309,7 @@ namespace DownloadAssistant.ViewModel
 				{										
 					int index = TorrentInfoCollection.IndexOf(VM);
 					// Moving an item in a bound list can drop the selection, so the single and
-					// multiple selections are saved, cleared, and restored after the move. A moved
-					// row is not refreshed with new data in this pass.
+					// multiple selections are saved, cleared, and restored after the move.
 					if (index != i)
 					{
 						var selInfo = CurSelTorrentInfo;
@@ -335,6 +334,7 @@ namespace DownloadAssistant.ViewModel
 						{
 							selInfoElm.IsSelected = true;
 						}
+						VM.UpdateInfo(curInfoList[i]);
 					}
 					else
 					{

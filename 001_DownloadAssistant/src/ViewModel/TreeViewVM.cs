@@ -257,6 +257,7 @@ namespace DownloadAssistant.ViewModel
                     newIcon.Handle,
                     new Int32Rect(),
                     BitmapSizeOptions.FromEmptyOptions());
+            newIcon.Dispose();
             Win32.DestroyIcon(shfi.hIcon);
             return imgs;
         }

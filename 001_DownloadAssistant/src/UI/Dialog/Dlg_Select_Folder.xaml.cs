@@ -10,6 +10,8 @@ using ASTUIExtendAPI.Controls;
 using ASTUIExtendAPI.MVVM.ViewModels;
 using DownloadAssistant.Kernel;
 using DownloadAssistant.ViewModel;
+using ASTUIWidget.Dialogs;
+using Utility;
 
 namespace DownloadAssistant.UI.Dialog
 {
@@ -77,7 +79,11 @@ namespace DownloadAssistant.UI.Dialog
             {
                 List<string> treeList = new List<string>();
 
-                _cgi.GetTreeList(item.FullPath, ref treeList);
+                if (_cgi.GetTreeList(item.FullPath, ref treeList) != 0)
+                {
+                    MessageDialog.Show(this, MessageDialogButton.OK,
+                        LanguageControl.Get_String("str_error_cantconnt"));
+                }
 
                 foreach (var subitem in treeList.OrderBy<string, string>(x => x))
                 {
