@@ -134,18 +134,13 @@ namespace DownloadAssistant
                 WindowState = WindowState.Normal;
                 Activate();
 
-                if ((ip == null) || (ip == ""))
+                NasVM nas = NasList.FirstOrDefault(x => x.Address == ip);
+                if ((ip == null) || (ip == "") || (nas == null))
                 {
                   MessageDialog.Show(GetWindow(this), MessageDialogButton.OK, LanguageControl.Get_String("str_error_double_click"));
                   return;
                 }
 
-                NasVM nas = NasList.FirstOrDefault(x => x.Address == ip);
-                if (null == nas)
-                {
-                  MessageDialog.Show(GetWindow(this), MessageDialogButton.OK, LanguageControl.Get_String("str_error_double_click"));
-                  return;
-                }
                 if (!nas.IsConnected)
                 {
                   nas.Login(true);

@@ -1167,7 +1167,7 @@ namespace DownloadAssistant.ViewModel
                 _timePeriod = value ?? new TimePeriodOption();
                 // Null clears the limit: a null option becomes one of 0, which ToString shows as
                 // the no-limit label.
-                _data.TimeLimit = (_timePeriod == null) ? 0 : _timePeriod.Value;
+                _data.TimeLimit = _timePeriod.Value;
                 OnPropertyChanged("TimeLimit");
                 OnPropertyChanged("TimePeriod");
             }
