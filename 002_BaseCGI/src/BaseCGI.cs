@@ -63,9 +63,7 @@ namespace BaseCGI
 
                 if (null != uploadFile)
                 {
-                    var fileStreamContent = new ProgressableStreamContent(uploadFile, cancelToken)
-                    {
-                    };
+                    var fileStreamContent = new ProgressableStreamContent(uploadFile, cancelToken);
 
                     string filename = "";
                     byte[] bufUTF8 = Encoding.UTF8.GetBytes(Path.GetFileName(uploadFile.Name));
@@ -175,12 +173,12 @@ namespace BaseCGI
             return (long)ret.ErrorCode;
         }
 
-        public object TryGetValue(dynamic jasonData, string key, object defaultValue = null)
+        public object TryGetValue(dynamic jsonData, string key, object defaultValue = null)
         {
             dynamic value = null;
             try
             {
-                value = jasonData[key];
+                value = jsonData[key];
                 if (value == null)
                 {
                     value = defaultValue;
