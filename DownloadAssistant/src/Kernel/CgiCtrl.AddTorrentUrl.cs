@@ -13,12 +13,12 @@ namespace DownloadAssistant.Kernel
         /// </summary>
         public long AddTorrentUrl(string url,ref UpTorrentData data)
         {
-            string website = "/apps/download-center/btdlm.cgi?act=torrent-add-url";
+            string act = "/apps/download-center/btdlm.cgi?act=torrent-add-url";
             string param = string.Format("sid={0}", SID);
             // Escaped so characters like & and = in the link cannot split the form parameters.
             url = Uri.EscapeDataString(url);
             param += string.Format("&url={0}", url);
-            var result = Send_Request(WebSite, website, param);
+            var result = Send_Request(WebSite, act, param);
             if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
             {
                 // The check runs on the escaped string, where the "magnet:" scheme reads "magnet%3A".

@@ -75,15 +75,15 @@ namespace DownloadAssistant.Kernel
 
         // Seven weekday entries of 24 hourly values each are appended, so calling with a non-empty
         // ArrynSche adds onto it.
-        for(int i=0; i<7; i++)
+        for(int i=0; i<SchedulerData.WeekDayName.Length; i++)
         {
-          var tt =result.JsonData[SchedulerData.WeekDayName[i]];
+          var daySchedule =result.JsonData[SchedulerData.WeekDayName[i]];
 
           var val = new int[24];
 
           for(int j=0; j<24; j++)
           {
-            val[j] = Convert.ToInt32(tt[j]);
+            val[j] = Convert.ToInt32(daySchedule[j]);
           }
 
           data.ArrynSche.Add(val);

@@ -18,7 +18,7 @@ namespace DownloadAssistant.Kernel
             string parms = string.Format("sid={0}", this.SID);
 
             BaseCGI.CGIResult result = Send_Request(this.WebSite, url, parms, null);
-            if ((BaseCGI.CGIErrorCode)0 == result.ErrorCode)
+            if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
             {
                 // Only the default and watch folders pass through HomeDirPath2Text; the incomplete
                 // folder is stored as the box returns it.

@@ -49,7 +49,7 @@ namespace DownloadAssistant.Kernel
                 }
             }
 
-            // Callers compare this against CGIErrorCode.eCGIError_OK to tell success from failure.
+            // Callers compare this against CGIErrorCode.SUCCESS to tell success from failure.
             return (long)Rst.ErrorCode;
         }
           

@@ -30,7 +30,7 @@ namespace DownloadAssistant.Kernel
 
             long errcode = 0;
             // Any non-zero device error code is passed through unchanged; zero means success.
-            if (result.ErrorCode != 0)
+            if (result.ErrorCode != BaseCGI.CGIErrorCode.SUCCESS)
             {
                 errcode = (long)result.ErrorCode;
             }
@@ -55,7 +55,7 @@ namespace DownloadAssistant.Kernel
             BaseCGI.CGIResult result = this.Send_Request(WebSite, act, param);
 
             long errcode = 0;
-            if (result.ErrorCode != 0)
+            if (result.ErrorCode != BaseCGI.CGIErrorCode.SUCCESS)
             {
                 errcode = (long)result.ErrorCode;
             }
@@ -77,7 +77,7 @@ namespace DownloadAssistant.Kernel
             BaseCGI.CGIResult result = this.Send_Request(WebSite, act, param);
 
             long errcode = 0;
-            if (result.ErrorCode != 0)
+            if (result.ErrorCode != BaseCGI.CGIErrorCode.SUCCESS)
             {
                 errcode = (long)result.ErrorCode;
             }

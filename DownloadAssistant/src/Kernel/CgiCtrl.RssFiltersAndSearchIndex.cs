@@ -135,7 +135,7 @@ namespace DownloadAssistant.Kernel
         }
 
         /// <summary>
-        /// lsItem is cleared and refilled only on NO_ERROR; on any other code it is returned
+        /// lsItem is cleared and refilled only on SUCCESS; on any other code it is returned
         /// untouched, still holding the previous items.
         /// </summary>
         public long GetSearchTorrentResponseIndex(ref List<TorrentSearchData> lsItem)

@@ -29,7 +29,7 @@ namespace DownloadAssistant.Kernel
                 data.ItemList.Clear();
                 // The items array is read through dynamic, so a reply without "items" fails at run
                 // time.
-                var itemList = ((dynamic)cgiResult.JsonData)["items"];
+                var itemList = cgiResult.JsonData["items"];
                 for (int i = 0; i < itemList.Count; i++)
                 {
                     RSSItem item = new RSSItem();

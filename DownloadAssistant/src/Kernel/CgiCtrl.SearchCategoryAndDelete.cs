@@ -21,8 +21,7 @@ namespace DownloadAssistant.Kernel
             {
                 categoryList.Clear();
 
-                dynamic items;
-                items = result.JsonData["items"];
+                dynamic items = result.JsonData["items"];
 
                 int index = 0;
 

@@ -10,11 +10,11 @@ namespace DownloadAssistant.Kernel
     public long GetSearchTorrentResquest(string keyword, ref TorrentSearchData data)
         {
                 string cgi = "/apps/download-center/btsearch.cgi?act=torrent-search-request";
-                string componseStr = string.Format("sid={0}", this.SID);
+                string composeStr = string.Format("sid={0}", this.SID);
                 // The keyword is recorded even if the request fails.
                 data.QuryName = keyword;
-                componseStr += string.Format("&query={0}", keyword);
-                CGIResult rt = this.Send_Request(this.WebSite, cgi, componseStr, null);
+                composeStr += string.Format("&query={0}", keyword);
+                CGIResult rt = this.Send_Request(this.WebSite, cgi, composeStr, null);
                 // SearchID is set only on OK; otherwise it keeps its old value, so callers must
                 // check the returned code.
                 if (rt.ErrorCode == CGIErrorCode.SUCCESS)

@@ -12,7 +12,7 @@ namespace DownloadAssistant.Kernel
     {
         /// <summary>
         /// Searches torrent sites for the keyword and fills resultList with the matches; returns
-        /// the CGI error code as a long, so callers compare it against CGI_NO_ERROR.
+        /// the CGI error code as a long, so callers compare it against CGIErrorCode.SUCCESS.
         /// </summary>
         public long GetSearchTorrentResponse(string keyword, string filter, string category, string orderby, string sortby, ref List<TorrentSearchResult> resultList)
         {
@@ -40,7 +40,7 @@ namespace DownloadAssistant.Kernel
                 args += string.Format("&sortby={0}", "seeds");
             }
             // send request
-            CGIResult r = Send_Request(WebSite, cgi, args, (FileStream)null);
+            CGIResult r = Send_Request(WebSite, cgi, args, null);
             // check return value
             if (CGIErrorCode.SUCCESS == r.ErrorCode)
             {

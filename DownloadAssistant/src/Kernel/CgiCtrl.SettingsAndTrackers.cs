@@ -15,8 +15,8 @@ namespace DownloadAssistant.Kernel
         /// </summary>
         public Int64 AddSearchSite(string filePath)
         {
-            string POSTData = "/apps/download-center/upload.cgi?act=torrent-add-search-engine";
-            POSTData += string.Format("&sid={0}", SID);
+            string cgiurl = "/apps/download-center/upload.cgi?act=torrent-add-search-engine";
+            cgiurl += string.Format("&sid={0}", SID);
             try
             {
                 // Opening and disposing at once is a readability check, so a missing or locked
@@ -32,7 +32,7 @@ namespace DownloadAssistant.Kernel
             // file that becomes unreadable between the two opens throws here rather than returning
             // -1.
             FileStream CgiFile = File.OpenRead(filePath);
-            CGIResult result = Send_Request(WebSite, POSTData, "", CgiFile);
+            CGIResult result = Send_Request(WebSite, cgiurl, "", CgiFile);
             System.Int64 ret = 0;
             // Every error code is converted and returned unchanged, so 0 and any other code reach
             // the caller as-is. The same pattern appears in the methods below.
@@ -49,10 +49,10 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btsearch.cgi?act=torrent-delete-search-engine";
 
-            string playload = string.Format("sid={0}", SID);
-            playload += string.Format("&name={0}", siteName);
+            string payload = string.Format("sid={0}", SID);
+            payload += string.Format("&name={0}", siteName);
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             System.Int64 ret = 0;
             switch (result.ErrorCode)
             {
@@ -67,10 +67,10 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btsearch.cgi?act=torrent-get-search-engine";
 
-            string playload = string.Format("sid={0}", SID);
-            playload += string.Format("&name={0}", data.Name);
+            string payload = string.Format("sid={0}", SID);
+            payload += string.Format("&name={0}", data.Name);
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             switch (result.ErrorCode)
             {
                 case CGIErrorCode.SUCCESS:
@@ -88,12 +88,12 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btsearch.cgi?act=torrent-set-search-engine";
 
-            string playload = string.Format("sid={0}", SID);
-            playload += string.Format("&name={0}", name);
-            playload += string.Format("&account={0}", Uri.EscapeDataString(account));
-            playload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
+            string payload = string.Format("sid={0}", SID);
+            payload += string.Format("&name={0}", name);
+            payload += string.Format("&account={0}", Uri.EscapeDataString(account));
+            payload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             System.Int64 ret = 0;
             switch (result.ErrorCode)
             {
@@ -109,12 +109,12 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btsearch.cgi?act=torrent-test-search-engine-account";
 
-            string playload = string.Format("sid={0}", SID);
-            playload += string.Format("&name={0}", name);
-            playload += string.Format("&account={0}", Uri.EscapeDataString(account));
-            playload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
+            string payload = string.Format("sid={0}", SID);
+            payload += string.Format("&name={0}", name);
+            payload += string.Format("&account={0}", Uri.EscapeDataString(account));
+            payload += string.Format("&passwd={0}", Uri.EscapeDataString(password));
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             System.Int64 ret = 0;
             switch (result.ErrorCode)
             {
@@ -130,7 +130,7 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btdlm.cgi?act=set-pref";
 
-            string playload = string.Format("sid={0}", SID);
+            string payload = string.Format("sid={0}", SID);
             // The settings are appended to the URL query, while only sid goes in the body. Values
             // are inserted without escaping, so a directory containing "&" or "=" would break the
             // parameter list.
@@ -157,7 +157,7 @@ namespace DownloadAssistant.Kernel
             cgiurl += string.Format("&port={0}", data.Port);
             cgiurl += string.Format("&share_ratio={0}", data.ShareRatio);
             cgiurl += string.Format("&watch_dir={0}", HomeDirText2Path(data.WatchDir));
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
 
             // Search-site enable flags go out as separate requests after the preference request.
             // Their result is discarded, so the return value reflects only the set-pref call.
@@ -170,9 +170,9 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btdlm.cgi?act=set-user-initial-pref";
 
-            string playload = string.Format("sid={0}", SID);
+            string payload = string.Format("sid={0}", SID);
             cgiurl += string.Format("&default_dl_dir={0}", HomeDirText2Path(defDir));
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
 
             return (long)result.ErrorCode;
         }
@@ -181,7 +181,7 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btdlm.cgi?act=torrent-scheduler-set";
 
-            string playload = string.Format("sid={0}", SID);
+            string payload = string.Format("sid={0}", SID);
 
             cgiurl += string.Format("&enable_scheduler={0}", data.EnableScheduler.ToString().ToLower());
             cgiurl += string.Format("&max_download_speed={0}", data.MaxDownloadSpeed);
@@ -199,7 +199,7 @@ namespace DownloadAssistant.Kernel
                     cgiurl += data.ArrynSche[i][ii] + ",";
                 }                
             }
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             return (long)result.ErrorCode;
         }
 
@@ -210,9 +210,9 @@ namespace DownloadAssistant.Kernel
             {
                 string cgiurl = "/apps/download-center/btsearch.cgi?act=torrent-search-site-enable";
 
-                string playload = string.Format("sid={0}", SID);
+                string payload = string.Format("sid={0}", SID);
                 cgiurl += string.Format("&name={0}&enable={1}", v.Name, v.Enable.ToString().ToLower());
-                result = Send_Request(WebSite, cgiurl, playload, null);  
+                result = Send_Request(WebSite, cgiurl, payload, null);  
             }
             // With an empty list no request is sent and -1 is returned. Otherwise only the last
             // site's error code is returned, and earlier failures are not reported.
@@ -229,13 +229,13 @@ namespace DownloadAssistant.Kernel
             string cgiurl = "/apps/download-center/btdlm.cgi?act=torrent-get";
             // This starts with "&" because it is appended straight onto the query string. In every
             // other method, sid travels in the request body.
-            string playload = string.Format("&sid={0}", SID);
+            string payload = string.Format("&sid={0}", SID);
             cgiurl += string.Format("&name={0}&torrentFile={1}", data.Name, data.TorrentFile);
 
             // The device is not called through Send_Request here. The full URL, session id
             // included, is passed to the shell, so the default browser fetches the file. The
             // method always returns 0, whatever the download does.
-            string FullUrl = WebSite + cgiurl + playload;
+            string FullUrl = WebSite + cgiurl + payload;
 
             // Name and TorrentFile are inserted without escaping, so an "&" or "#" in either
             // changes the query the device receives.
@@ -248,10 +248,10 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btdlm.cgi?act=tracker-remove";
 
-            string playload = string.Format("sid={0}", SID);
+            string payload = string.Format("sid={0}", SID);
             cgiurl += string.Format("&id={0}&tracker_id={1}", torrentID, trackerID);
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             System.Int64 ret = 0;
             switch (result.ErrorCode)
             {
@@ -267,10 +267,10 @@ namespace DownloadAssistant.Kernel
         {
             string cgiurl = "/apps/download-center/btdlm.cgi?act=tracker-add";
 
-            string playload = string.Format("sid={0}", SID);
+            string payload = string.Format("sid={0}", SID);
             cgiurl += string.Format("&id={0}&tracker={1}", torrentID, Uri.EscapeDataString(trackerURLs));
 
-            CGIResult result = Send_Request(WebSite, cgiurl, playload, null);
+            CGIResult result = Send_Request(WebSite, cgiurl, payload, null);
             System.Int64 ret = 0;
             switch (result.ErrorCode)
             {
@@ -298,8 +298,8 @@ namespace DownloadAssistant.Kernel
         string HomeDirPath2Text(string path)
         {
             string text = path;
-            string sa = "/home/" + UserName;
-            if (path.Equals(sa, StringComparison.OrdinalIgnoreCase) || path.StartsWith(sa + "/", StringComparison.OrdinalIgnoreCase))
+            string userHome = "/home/" + UserName;
+            if (path.Equals(userHome, StringComparison.OrdinalIgnoreCase) || path.StartsWith(userHome + "/", StringComparison.OrdinalIgnoreCase))
             {
                 // Removes the user name and one slash, so "/home/ann/Movies" becomes
                 // "/home/Movies", the reverse of HomeDirText2Path; "/home/annie" is another

@@ -13,8 +13,8 @@ namespace DownloadAssistant.Kernel
             string path = "/apps/download-center/btdlm.cgi?act=torrent-info";
             string parameter = string.Format("sid={0}", SID);
             parameter += string.Format("&id={0}", torrentID);
-            BaseCGI.CGIResult result = Send_Request(WebSite, path, parameter, (FileStream)null);
-            if (result.ErrorCode == (BaseCGI.CGIErrorCode)0) // 성공
+            BaseCGI.CGIResult result = Send_Request(WebSite, path, parameter, null);
+            if (result.ErrorCode == BaseCGI.CGIErrorCode.SUCCESS) // 성공
             {
                 data.StrID = Convert.ToString(torrentID);
                 data.CreateDate = Convert.ToString(result.JsonData["create_date"]);

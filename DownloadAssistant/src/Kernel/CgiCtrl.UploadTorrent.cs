@@ -19,16 +19,16 @@ namespace DownloadAssistant.Kernel
                 return -1L;
             }
             FileStream postDataStream = File.OpenRead(filePath);
-            BaseCGI.CGIResult cGIResult = base.Send_Request(base.WebSite, path, "", postDataStream);
-            if (BaseCGI.CGIErrorCode.SUCCESS == cGIResult.ErrorCode)
+            BaseCGI.CGIResult cgiResult = base.Send_Request(base.WebSite, path, "", postDataStream);
+            if (BaseCGI.CGIErrorCode.SUCCESS == cgiResult.ErrorCode)
             {
-                data.Name = Convert.ToString(cGIResult.JsonData["name"]);
-                data.Size = Convert.ToString(cGIResult.JsonData["total_size"]);
-                data.TorrentPath = Convert.ToString(cGIResult.JsonData["torrent"]);
+                data.Name = Convert.ToString(cgiResult.JsonData["name"]);
+                data.Size = Convert.ToString(cgiResult.JsonData["total_size"]);
+                data.TorrentPath = Convert.ToString(cgiResult.JsonData["torrent"]);
                 // Content is cleared only on success, so a reused object holds just this torrent's
                 // files; on failure data keeps its earlier values.
                 data.Content.Clear();
-                dynamic jsonData = cGIResult.JsonData["files"];
+                dynamic jsonData = cgiResult.JsonData["files"];
                 for (int i = 0; i < jsonData.Count; i++)
                 {
                     TorrentContent torrentContent = new TorrentContent();
@@ -43,7 +43,7 @@ namespace DownloadAssistant.Kernel
                     data.Content.Add(torrentContent);
                 }
             }
-            return (long)cGIResult.ErrorCode;
+            return (long)cgiResult.ErrorCode;
         }
     }
 }

@@ -31,7 +31,6 @@ namespace DownloadAssistant.Kernel
         {
             if (size == "" || size == null)
                 return 0;
-            double mm = 0;
             string[] sizeUnit = new string[]{ "bytes"
                                                , "KB"
                                                , "MB"
@@ -59,8 +58,7 @@ namespace DownloadAssistant.Kernel
             if (index == -1)
                 return 0;
 
-            mm = value * Math.Pow(1024, index);
-            return mm;
+            return value * Math.Pow(1024, index);
         }
 
         /// <summary>
@@ -102,8 +100,8 @@ namespace DownloadAssistant.Kernel
         {
             if (ETA == "" || ETA == null || ETA == "- -")
                 return 0;
-            double byte_per_sec = 0;
-            string[] rateUnit = new string[]{ "seconds"
+            double seconds = 0;
+            string[] timeUnit = new string[]{ "seconds"
                                                , "minute"
                                                 , "minutes"
                                                 , "hours"
@@ -128,36 +126,36 @@ namespace DownloadAssistant.Kernel
                 }
                 // Each part must hold a unit after the number, since time[1] is read directly; the
                 // match ignores case, and a part whose unit is not in the list adds 0.
-                int index = rateUnit.ToList().FindIndex(x => String.Compare(x, time[1], true) == 0);
+                int index = timeUnit.ToList().FindIndex(x => String.Compare(x, time[1], true) == 0);
                 switch (index)
                 {
                     case 4:
                     case 7:
-                        byte_per_sec = byte_per_sec + value * 86400;
+                        seconds = seconds + value * 86400;
                         break;
                     case 3:
                     case 6:
-                        byte_per_sec = byte_per_sec + value * 3600;
+                        seconds = seconds + value * 3600;
                         break;
                     // "minute" and "minutes" sit at separate indexes, so both map to 60 seconds;
                     // "1 minute, 30 seconds" gives 60 + 30 = 90.
                     case 2:
-                        byte_per_sec = byte_per_sec + value * 60;
+                        seconds = seconds + value * 60;
                         break;
                     case 1:
-                        byte_per_sec = byte_per_sec + value * 60;
+                        seconds = seconds + value * 60;
                         break;
                     case 0:
                     case 5:
-                        byte_per_sec = byte_per_sec + value * 1;
+                        seconds = seconds + value * 1;
                         break;
                     default:
-                        byte_per_sec = byte_per_sec + value * 0;
+                        seconds = seconds + value * 0;
                         break;
                 }
             }
 
-            return byte_per_sec;
+            return seconds;
         }
 
         /// <summary>
@@ -171,7 +169,7 @@ namespace DownloadAssistant.Kernel
             string reqBody = String.Format("sid={0}", SID);
 
             CGIResult result = Send_Request(WebSite, reqPath, reqBody, null);
-            if (result.ErrorCode == 0x0000L)
+            if (result.ErrorCode == CGIErrorCode.SUCCESS)
             {
                 exist = Convert.ToBoolean(result.JsonData["enabled"]); 
                 version = Convert.ToString(result.JsonData["version"]); 
@@ -190,7 +188,7 @@ namespace DownloadAssistant.Kernel
             string reqBody = String.Format("sid={0}", SID);
 
             CGIResult result = Send_Request(WebSite, reqPath, reqBody, null);
-            if (result.ErrorCode == 0x0000L)
+            if (result.ErrorCode == CGIErrorCode.SUCCESS)
                 canAccess = Convert.ToBoolean(result.JsonData["success"]); 
                                                                            
             return (long)result.ErrorCode;

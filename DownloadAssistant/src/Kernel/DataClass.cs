@@ -316,14 +316,14 @@ namespace DownloadAssistant.Kernel
                                    0 + 14 * 24 * 60 * 60,0 + 21 * 24 * 60 * 60, 0 + 28 * 24 * 60 * 60
                                   };
         public const int T_NO_LIMITATION = 0;
-        public const int T_PAST_HOURS_TREE = 0 + 3 * 60 * 60;
+        public const int T_PAST_HOURS_THREE = 0 + 3 * 60 * 60;
         public const int T_PAST_HOURS_SIX = 0 + 6 * 60 * 60;
         public const int T_PAST_HOURS_TWELVE = 0 + 12 * 60 * 60;
         public const int T_PAST_DAY_ONE = 0 + 1 * 24 * 60 * 60;
-        public const int T_PAST_DAYS_TREE = 0 + 3 * 24 * 60 * 60;
+        public const int T_PAST_DAYS_THREE = 0 + 3 * 24 * 60 * 60;
         public const int T_PAST_WEEK = 0 + 7 * 24 * 60 * 60;
         public const int T_PAST_WEEKS_TWO = 0 + 14 * 24 * 60 * 60;
-        public const int T_PAST_WEEKS_TREE = 0 + 21 * 24 * 60 * 60;
+        public const int T_PAST_WEEKS_THREE = 0 + 21 * 24 * 60 * 60;
         public const int T_PAST_MONTH = 0 + 28 * 24 * 60 * 60;
         /// <summary>
         /// Returns -1 for any value that is not exactly one of the listed spans, for example 7200.
