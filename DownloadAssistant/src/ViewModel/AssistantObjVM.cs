@@ -37,8 +37,8 @@ namespace DownloadAssistant.ViewModel
             for(int nWeekDay = 0; nWeekDay < 7; ++nWeekDay)
             {
                 int[] dayData = data.ArrynSche.ElementAt(nWeekDay);
-                ScheduleArrayVM daydata = new ScheduleArrayVM(LanguageControl.Get_String(_weekDayMultiLangKey[nWeekDay]), dayData);
-                this.ArrynSche.Add(daydata);
+                ScheduleArrayVM dayVM = new ScheduleArrayVM(LanguageControl.Get_String(_weekDayMultiLangKey[nWeekDay]), dayData);
+                this.ArrynSche.Add(dayVM);
             }
         }
 
@@ -304,12 +304,12 @@ namespace DownloadAssistant.ViewModel
                 if (null != _vm)
                 {
                     RSSFeedDataVM _feedVm = _vm as RSSFeedDataVM;
-                    int targetIndex = this.IndexOf(_vm);
+                    int curIndex = this.IndexOf(_vm);
                     // Moves an existing feed to the slot of its position in dataList, e.g. with 2
                     // searches the feed at dataList[0] goes to index 2.
-                    if (targetIndex != (i + index))
+                    if (curIndex != (i + index))
                     {
-                        this.Move(targetIndex, i + index);
+                        this.Move(curIndex, i + index);
                     }
 
                     _feedVm.UpdateData(dataList[i]);

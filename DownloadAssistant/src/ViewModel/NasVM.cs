@@ -367,8 +367,7 @@ namespace DownloadAssistant.ViewModel
                         // one and stays in Minimum_Version, so IsObsolete and ObsoleteTip use it
                         // afterwards.
                         string needVersion = RegOpration.RegMethod.Get_Minimun_Version();
-                        string minVersion = needVersion == null ? Minimum_Version : needVersion;
-                        Minimum_Version = minVersion;
+                        Minimum_Version = needVersion == null ? Minimum_Version : needVersion;
 
                         // Compared part by part as numbers, so "1.0.10.r1" is newer than
                         // "1.0.3.r917".
@@ -616,11 +615,11 @@ namespace DownloadAssistant.ViewModel
             TorrenInfo info = vm.GetInfo();
             _cgi.GetTorrentInfo(vm.ID, ref info);
 
-            UpTorrentData tdd = new UpTorrentData();
-            tdd.Content = info.TorrentContent;
-            tdd.Name = info.Name;
-            tdd.Size = info.Size;
-            UpTorrentDataVM upTorrentDataVM = new UpTorrentDataVM(tdd, IsAdmin);
+            UpTorrentData upTorrentData = new UpTorrentData();
+            upTorrentData.Content = info.TorrentContent;
+            upTorrentData.Name = info.Name;
+            upTorrentData.Size = info.Size;
+            UpTorrentDataVM upTorrentDataVM = new UpTorrentDataVM(upTorrentData, IsAdmin);
             upTorrentDataVM.DefaultDir = _cgi.GetDefaultDir();
             upTorrentDataVM.IsNewData = false;
 
@@ -753,7 +752,7 @@ namespace DownloadAssistant.ViewModel
             CancellationToken token = cts.Token;
 
             Dlg_Wait_NAS_Response waitDlg = new UI.Dialog.Dlg_Wait_NAS_Response();
-            Task downloadAddTask = Task.Factory.StartNew(
+            Task rssItemListTask = Task.Factory.StartNew(
                 () =>
                 {
                     RSSFeedDataVM sel = _trSelectedItem as RSSFeedDataVM;
@@ -797,7 +796,7 @@ namespace DownloadAssistant.ViewModel
             CancellationTokenSource cts = new CancellationTokenSource();
             CancellationToken token = cts.Token;
             Dlg_Wait_NAS_Response waitDlg = new UI.Dialog.Dlg_Wait_NAS_Response();
-            Task downloadAddTask = Task.Factory.StartNew(() =>
+            Task rssFeedAddTask = Task.Factory.StartNew(() =>
                 {
                     if(_cgi.RssFeedAdd(dlg.Result.Name, dlg.Result.Url, dlg.Result.Interval) != 0)
                     {
@@ -888,7 +887,7 @@ namespace DownloadAssistant.ViewModel
             CancellationToken token = cts.Token;
 
             Dlg_Wait_NAS_Response waitDlg = new UI.Dialog.Dlg_Wait_NAS_Response();
-            Task downloadAddTask = Task.Factory.StartNew(
+            Task searchResultTask = Task.Factory.StartNew(
                 () =>
                 {
                     TorrentSearchDataVM sel = _trSelectedItem as TorrentSearchDataVM;

@@ -1323,34 +1323,34 @@ namespace DownloadAssistant.ViewModel
             String result;
             switch (_sec)
             {
-                case            0:
+                case TimeLimitOptions.T_NO_LIMITATION:
                     result = LanguageControl.Get_String("str_rss_timeperiod_no_limit");
                     break;
-                case        10800:
+                case TimeLimitOptions.T_PAST_HOURS_THREE:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_hours"),3);
                     break;
-                case        21600:
+                case TimeLimitOptions.T_PAST_HOURS_SIX:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_hours"),6);
                     break;
-                case        43200:
+                case TimeLimitOptions.T_PAST_HOURS_TWELVE:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_hours"),12);
                     break;
-                case        86400:
+                case TimeLimitOptions.T_PAST_DAY_ONE:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_one_day"));
                     break;
-                case       259200:
+                case TimeLimitOptions.T_PAST_DAYS_THREE:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_days"),3);
                     break;
-                case       604800:
+                case TimeLimitOptions.T_PAST_WEEK:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_week"));
                     break;
-                case      1209600:
+                case TimeLimitOptions.T_PAST_WEEKS_TWO:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_weeks"),2);
                     break;
-                case      1814400:
+                case TimeLimitOptions.T_PAST_WEEKS_THREE:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_weeks"),3);
                     break;
-                case      2419200:
+                case TimeLimitOptions.T_PAST_MONTH:
                     result = String.Format(LanguageControl.Get_String("str_rss_timeperiod_month"));
                     break;
                 default:

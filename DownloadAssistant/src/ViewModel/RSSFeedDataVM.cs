@@ -90,7 +90,7 @@ namespace DownloadAssistant.ViewModel
         public override int Type
         {
             // Fixed type code for RSS entries; ItemType above gives the same meaning as an enum.
-            get { return 1; }
+            get { return (int)TRItemType.RSS; }
         }
 
         public ObservableCollection<RSSItemVM> ItemList { get; set; }

@@ -89,8 +89,7 @@ namespace DownloadAssistant.ViewModel
             get
             {
                 // Recomputed on every read from the current Size text; nothing is cached.
-                double result = CgiCtrl.CalculateSize(_item.Size);
-                return result;
+                return CgiCtrl.CalculateSize(_item.Size);
             }
         }
 

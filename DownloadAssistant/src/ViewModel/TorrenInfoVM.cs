@@ -404,8 +404,8 @@ namespace DownloadAssistant.ViewModel
                 // daylight saving included.
                 // Complete_Time counts seconds from 1970-01-01 UTC; for example 86400 with an
                 // offset of +9 hours gives 1970-01-02 09:00:00.
-                var c = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_info.Complete_Time).ToLocalTime();                
-				return c.ToString();
+                var completeTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_info.Complete_Time).ToLocalTime();                
+				return completeTime.ToString();
 			}
 		}
 

@@ -201,31 +201,31 @@ namespace DownloadAssistant.ViewModel
 			}
 		}
 
-		TorrenInfoVM _curSelTorrentIfon;
+		TorrenInfoVM _curSelTorrentInfo;
 		public TorrenInfoVM CurSelTorrentInfo
 		{
 			get
 			{
-				return _curSelTorrentIfon;
+				return _curSelTorrentInfo;
 			}
 			set
 			{
-				_curSelTorrentIfon = value;
+				_curSelTorrentInfo = value;
 				OnPropertyChanged("CurSelTorrentInfo");
 
 			}
 		}
 
-		System.Collections.IList _curSelTorrentIfonList;
+		System.Collections.IList _curSelTorrentInfoList;
 		public System.Collections.IList CurSelTorrentInfoList
 		{
 			get
 			{
-				return _curSelTorrentIfonList;
+				return _curSelTorrentInfoList;
 			}
 			set
 			{
-				_curSelTorrentIfonList = value;
+				_curSelTorrentInfoList = value;
 				OnPropertyChanged("CurSelTorrentInfoList");
 			}
 		}

@@ -113,7 +113,7 @@ namespace DownloadAssistant.ViewModel
         }
         public override int Type
         {
-            get { return 0; }
+            get { return (int)TRItemType.SEARCH; }
         }
         public override string ToString()
         {

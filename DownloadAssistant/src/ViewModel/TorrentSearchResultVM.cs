@@ -112,8 +112,7 @@ namespace DownloadAssistant.ViewModel
         {
             get
             {
-                var num = CgiCtrl.CalculateSize(_result.Size);
-                return num;
+                return CgiCtrl.CalculateSize(_result.Size);
             }
         }
         public int Age

@@ -68,8 +68,8 @@ namespace DownloadAssistant.ViewModel
                 // The value is read as Unix seconds. The offset is taken for the current moment
                 // rather than the target time, so a daylight-saving change between now and the
                 // target shifts the result by that difference.
-                TimeSpan utcOuffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
-                DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0).Add(utcOuffset).AddSeconds(_data.TrackerNextUpdate);
+                TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+                DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0).Add(utcOffset).AddSeconds(_data.TrackerNextUpdate);
                 // Formatted with the current culture's default date and time pattern.
                 return dtStart.ToString();
             }

@@ -240,13 +240,13 @@ namespace DownloadAssistant.ViewModel
                 // exist.
                 if (isFolder)
                 {
-                    Win32.SHGetFileInfo("DIR", (uint)Win32.SHGFI_FILE_ATTRIBUTE_DIRECTORY,
-                    ref shfi, (uint)Marshal.SizeOf(shfi), (uint)(Win32.SHGFI_ICON | (uint)Win32.SHGFI_USEFILEATTRIBUTES));
+                    Win32.SHGetFileInfo("DIR", Win32.SHGFI_FILE_ATTRIBUTE_DIRECTORY,
+                    ref shfi, (uint)Marshal.SizeOf(shfi), Win32.SHGFI_ICON | Win32.SHGFI_USEFILEATTRIBUTES);
                 }
                 else
                 {
-                    Win32.SHGetFileInfo(System.IO.Path.GetExtension(filePath), (uint)Win32.SHGFI_FILE_ATTRIBUTE_NORMAL,
-                    ref shfi, (uint)Marshal.SizeOf(shfi), (uint)(Win32.SHGFI_ICON | (uint)Win32.SHGFI_USEFILEATTRIBUTES));
+                    Win32.SHGetFileInfo(System.IO.Path.GetExtension(filePath), Win32.SHGFI_FILE_ATTRIBUTE_NORMAL,
+                    ref shfi, (uint)Marshal.SizeOf(shfi), Win32.SHGFI_ICON | Win32.SHGFI_USEFILEATTRIBUTES);
                 }
             }
             // The icon is cloned before the bitmap is built, so the WPF image does not depend on
