@@ -113,9 +113,9 @@ namespace DownloadAssistant
         {
           // Another process leaves a torrent path or link in this shared buffer when a file is
           // opened from the file manager. An empty or null value means there is nothing to handle.
-          string temp = RegMethod.GetShareBuffer();
+          string shareBuffer = RegMethod.GetShareBuffer();
 
-          if ((temp != null) && (temp != "")) //有資料!
+          if ((shareBuffer != null) && (shareBuffer != "")) //有資料!
           {
             // Clears the buffer before the UI work is queued, so the next poll 100 ms later does
             // not pick up the same item and add it a second time.
@@ -145,7 +145,7 @@ namespace DownloadAssistant
                 {
                   nas.Login(true);
                 }
-                nas.AddTorrent(temp, null, true);
+                nas.AddTorrent(shareBuffer, null, true);
               }
             );
           }

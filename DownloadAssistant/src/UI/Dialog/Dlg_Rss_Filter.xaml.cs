@@ -253,7 +253,7 @@ namespace DownloadAssistant.UI.Dialog
                 }
             }
         }
-        #endregion #2
+        #endregion
 
 
 

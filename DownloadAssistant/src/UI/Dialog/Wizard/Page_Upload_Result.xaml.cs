@@ -219,8 +219,8 @@ namespace DownloadAssistant.UI.Dialog.Wizard
             System.Collections.Generic.List<UpTorrentDataVM> results = new System.Collections.Generic.List<UpTorrentDataVM>();
             foreach (var item in _updataList)
             {
-                if (((UpTorrentDataVM)item).IsCheck == true)
-                    results.Add((UpTorrentDataVM)item);
+                if (item.IsCheck == true)
+                    results.Add(item);
             }
 
             // The code that reads this list takes "MultiUpResult" as its key; an empty list means
